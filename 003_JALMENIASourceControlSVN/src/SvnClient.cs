@@ -1,0 +1,669 @@
+namespace JALMENIA.SourceControl.SVN
+{
+    using System;
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Net;
+    using System.Text;
+    using System.Xml;
+
+    /// <summary>
+    /// Runs the svn executable at UtilExe, one process per call. A command counts as successful
+    /// only when it writes nothing to standard error.
+    /// </summary>
+    internal class SvnClient
+    {
+        public static string UtilExe = string.Empty;
+
+        private SvnProvider Provider;
+
+        public SvnClient(SvnProvider provider)
+        {
+            this.Provider = provider;
+        }
+
+        public bool AddFile(string sFileName, out string sError)
+        {
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " add \"%1\" --parents ";
+            string[] cmdParam = new string[] { sFileName };
+            // GetCmdLine takes the default template, with %1 and later placeholders, plus the
+            // parameter values. The result is a command line that may be overridden under the
+            // "Subversion\Commands" key.
+            string args = provider.GetCmdLine(cmdId, "add", defaultCmdLine, cmdParam);
+            this.Execute(args, false, out sError);
+            return string.IsNullOrEmpty(sError);
+        }
+
+        public bool CheckIn(string localFolder, string sComment, out string sError)
+        {
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " commit \"%1\" -m \"%2\" ";
+            string[] cmdParam = new string[] { localFolder, sComment };
+            string args = provider.GetCmdLine(cmdId, "commit", defaultCmdLine, cmdParam);
+            this.Execute(args, false, out sError);
+            return string.IsNullOrEmpty(sError);
+        }
+
+        public bool CheckOut(string sourceFolder, string localFolder, bool bIncludeSubFolders, out string sError)
+        {
+            // Only repository URLs are escaped. Local working-copy paths, as in AddFile or
+            // DeleteFile, are passed as they are.
+            sourceFolder = this.NeedEscapePath(sourceFolder) ? this.EscapePath(sourceFolder) : sourceFolder;
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " checkout \"%1\" \"%2\" ";
+            string[] cmdParam = new string[] { sourceFolder, localFolder };
+            string args = provider.GetCmdLine(cmdId, "checkout", defaultCmdLine, cmdParam);
+            if (!bIncludeSubFolders)
+            {
+                // -N makes the checkout non-recursive, so only the top folder is fetched.
+                args = args + " -N ";
+            }
+            this.Execute(args, false, out sError);
+            return string.IsNullOrEmpty(sError);
+        }
+
+        public bool copy(string sourcePath, string destPath, string Comment, out string sError)
+        {
+            sourcePath = this.NeedEscapePath(sourcePath) ? this.EscapePath(sourcePath) : sourcePath;
+            destPath = this.NeedEscapePath(destPath) ? this.EscapePath(destPath) : destPath;
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " copy \"%1\" \"%2\" -m \"%3\" ";
+            string[] cmdParam = new string[] { sourcePath, destPath, Comment };
+            string args = provider.GetCmdLine(cmdId, "copy", defaultCmdLine, cmdParam);
+            this.Execute(args, false, out sError);
+            return string.IsNullOrEmpty(sError);
+        }
+
+        public bool DeleteFile(string localFile, out string sError)
+        {
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " delete \"%1\" ";
+            string[] cmdParam = new string[] { localFile };
+            string args = provider.GetCmdLine(cmdId, "delete", defaultCmdLine, cmdParam);
+            this.Execute(args, false, out sError);
+            return string.IsNullOrEmpty(sError);
+        }
+
+        public bool DeleteFileSC(string sFileName, out string sError)
+        {
+            sFileName = this.NeedEscapePath(sFileName) ? this.EscapePath(sFileName) : sFileName;
+            // Builds the arguments directly instead of through GetCmdLine. The empty -m message is
+            // what allows a delete against a URL to commit straight away.
+            string args = string.Format(" delete {0} -m \"\" ", QuoteArgument(sFileName));
+            this.Execute(args, false, out sError);
+            return string.IsNullOrEmpty(sError);
+        }
+
+        public bool DownloadFile(string sourceFile, VersionFilter filterType, object filterData, string localFolder, out string sError)
+        {
+            throw new NotImplementedException("SVN");
+        }
+
+        public bool DownloadFolder(string sourceFolder, VersionFilter filterType, object filterObject, string localFolder, bool includeSubFolder, out string sError)
+        {
+            sourceFolder = this.NeedEscapePath(sourceFolder) ? this.EscapePath(sourceFolder) : sourceFolder;
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " checkout \"%1\" \"%2\" ";
+            string[] cmdParam = new string[] { sourceFolder, localFolder };
+            string args = provider.GetCmdLine(cmdId, "checkout", defaultCmdLine, cmdParam);
+            try
+            {
+                // The target folder is created first, and a failure here is reported through
+                // sError before svn ever runs.
+                if (!Directory.Exists(localFolder))
+                {
+                    Directory.CreateDirectory(localFolder);
+                }
+            }
+            catch (Exception exception)
+            {
+                sError = exception.Message;
+                return false;
+            }
+            args = args + this.GetParamVersionFilter(filterType, filterObject);
+            if (!includeSubFolder)
+            {
+                args = args + " -N";
+            }
+            this.Execute(args, false, out sError);
+            return string.IsNullOrEmpty(sError);
+        }
+
+        /// <summary>
+        /// This overload asks for XML output and adds authentication.
+        /// </summary>
+        private XmlDocument Execute(string sParams, out string sError)
+        {
+            return this.Execute(sParams, true, true, out sError);
+        }
+
+        private XmlDocument Execute(string sParams, bool isXmlSupported, out string sError)
+        {
+            return this.Execute(sParams, isXmlSupported, true, out sError);
+        }
+
+        /// <summary>
+        /// Appends, in this order: --xml, the credentials, the proxy options (only for http or
+        /// https servers), and then any configured global options. Any text on standard error makes
+        /// the result null and becomes sError.
+        /// </summary>
+        private XmlDocument Execute(string sParams, bool isXmlSupported, bool needAuth, out string sError)
+        {
+            XmlElement element;
+            sError = string.Empty;
+            Process process = new Process();
+            if (isXmlSupported)
+            {
+                sParams = sParams + " --xml ";
+            }
+            if (needAuth)
+            {
+                if (!string.IsNullOrEmpty(this.Provider.Username))
+                {
+                    sParams = sParams + string.Format(" --username {0} --password {1}", QuoteArgument(this.Provider.Username), QuoteArgument(this.Provider.Password));
+                }
+                if (this.Provider.LongServerName.StartsWith("http", StringComparison.InvariantCultureIgnoreCase) && this.Provider.cfgProxy.EnableProxy)
+                {
+                    sParams = sParams + this.Provider.cfgProxy.ToCmdLine();
+                }
+                sParams = sParams + this.Provider.GetCmdLine("Subversion\\Commands", "globaloptions", string.Empty, new string[0]);
+            }
+            ProcessStartInfo info = new ProcessStartInfo(UtilExe, sParams);
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
+            info.UseShellExecute = false;
+            info.CreateNoWindow = true;
+            info.StandardOutputEncoding = Encoding.UTF8;
+            process.StartInfo = info;
+            try
+            {
+                process.Start();
+                // Standard output is read to the end before WaitForExit. Otherwise a full output
+                // pipe could block the child process and the wait would never return.
+                string str = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                sError = process.StandardError.ReadToEnd();
+                process.Close();
+                if (!string.IsNullOrEmpty(sError))
+                {
+                    return null;
+                }
+                XmlDocument document2 = new XmlDocument();
+                if (isXmlSupported)
+                {
+                    document2.LoadXml(str);
+                }
+                else
+                {
+                    element = document2.CreateElement("text");
+                    element.SetAttribute("out", str);
+                    document2.AppendChild(element);
+                }
+                return document2;
+            }
+            catch (Win32Exception)
+            {
+                sError = "The executable file svn.exe was not found. Please specify the correct path in the Tools -> Options -> Source Control Providers.";
+            }
+            catch (Exception exception)
+            {
+                sError = exception.Message;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Quotes a value so the Windows argument parser reads it back unchanged. Backslashes are
+        /// doubled only when they come before a quote or the closing quote. For example, a\"b
+        /// becomes "a\\\"b", and C:\d\ becomes "C:\d\\". A null value becomes "".
+        /// </summary>
+        private static string QuoteArgument(string value)
+        {
+            if (value == null)
+            {
+                value = string.Empty;
+            }
+            StringBuilder builder = new StringBuilder("\"");
+            int backslashes = 0;
+            foreach (char ch in value)
+            {
+                if (ch == '\\')
+                {
+                    backslashes++;
+                    continue;
+                }
+                if (ch == '"')
+                {
+                    // For n backslashes before a quote, 2n+1 are written: 2n give back the n
+                    // backslashes, and one more escapes the quote.
+                    builder.Append('\\', (backslashes * 2) + 1);
+                }
+                else
+                {
+                    builder.Append('\\', backslashes);
+                }
+                builder.Append(ch);
+                backslashes = 0;
+            }
+            // Trailing backslashes are doubled so the closing quote is not escaped.
+            builder.Append('\\', backslashes * 2);
+            builder.Append('"');
+            return builder.ToString();
+        }
+
+        private string EscapePath(string file)
+        {
+            // '%' is replaced first so that the %XX sequences added below are not escaped a second
+            // time.
+            if (file.Contains("%"))
+            {
+                file = file.Replace("%", "%25");
+            }
+            foreach (char ch in this.NeedEscapePathChars)
+            {
+                if (file.IndexOf(ch) != -1)
+                {
+                    string oldValue = ch.ToString();
+                    // Writes the hex character code, for example '#' becomes %23 and '@' becomes
+                    // %40.
+                    string newValue = string.Format("%{0:X}", (int) ch);
+                    file = file.Replace(oldValue, newValue);
+                }
+            }
+            return file;
+        }
+
+        public List<SCItemVersion> GetFilesList(string sPath, VersionFilter filterType, object filterObject, bool bIncludeSubFolder, out string sError)
+        {
+            string path = this.NeedEscapePath(sPath) ? this.EscapePath(sPath) : sPath;
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " list \"%1\" %2 %3 ";
+            string[] cmdParam = new string[] { path, this.GetParamVersionFilter(filterType, filterObject), bIncludeSubFolder ? "-R" : string.Empty };
+            string args = provider.GetCmdLine(cmdId, "list", defaultCmdLine, cmdParam);
+            XmlDocument document = this.Execute(args, true, out sError);
+            if (!string.IsNullOrEmpty(sError))
+            {
+                return null;
+            }
+            List<SCItemVersion> list = new List<SCItemVersion>();
+            XmlNodeList nodeList = document.SelectNodes("/lists/list/entry");
+            try
+            {
+                foreach (XmlNode node in nodeList)
+                {
+                    string str2 = node.Attributes["kind"].InnerText;
+                    string fileName = node.SelectSingleNode("name").InnerText;
+                    // When sPath already ends with "/name", the target was a single file, so sPath
+                    // itself is its full path. Otherwise the entry name is appended to the folder
+                    // path.
+                    if (!sPath.EndsWith("/" + fileName))
+                    {
+                        fileName = sPath + "/" + fileName;
+                    }
+                    else
+                    {
+                        fileName = sPath;
+                    }
+                    SCItemType type = (string.Compare(str2, "dir", true) == 0) ? SCItemType.Folder : SCItemType.File;
+                    XmlNode node2 = node.SelectSingleNode("commit");
+                    int version = int.Parse(node2.Attributes["revision"].InnerText);
+                    XmlNode node3 = node2.SelectSingleNode("author");
+                    string author = (node3 != null) ? node3.InnerText : string.Empty;
+                    fileName = this.GetShortPath(fileName);
+                    // svn list dates are not read here, so every item is stamped with the current
+                    // time.
+                    SCItemVersion item = new SCItemVersion(fileName, type, version, author, DateTime.Now, string.Empty);
+                    list.Add(item);
+                }
+            }
+            catch (Exception exception)
+            {
+                throw new Exception(exception.ToString());
+            }
+            return list;
+        }
+
+        public List<SCItemVersion> GetHistory(string sPath, out string sError)
+        {
+            XmlDocument document = this.log(sPath, out sError);
+            if (!string.IsNullOrEmpty(sError))
+            {
+                return null;
+            }
+            List<SCItemVersion> list = new List<SCItemVersion>();
+            XmlNodeList list2 = document.SelectNodes("/log/logentry");
+            foreach (XmlNode node in list2)
+            {
+                try
+                {
+                    int version = int.Parse(node.Attributes["revision"].InnerText);
+                    XmlNode node2 = node.SelectSingleNode("author");
+                    string author = (node2 != null) ? node2.InnerText : string.Empty;
+                    DateTime now = DateTime.Now;
+                    // An unparseable or odd date falls back to the current time. A missing date or
+                    // msg element makes the lookup return null, which throws and is rethrown
+                    // below.
+                    if (!DateTime.TryParse(node.SelectSingleNode("date").InnerText, out now))
+                    {
+                        now = DateTime.Now;
+                    }
+                    string str3 = node.SelectSingleNode("msg").InnerText;
+                    XmlNodeList nodeList = node.SelectNodes("paths/path");
+                    List<string> list3 = this.ParseXmlActions(nodeList);
+                    string str4 = string.Empty;
+                    foreach (string str5 in list3)
+                    {
+                        str4 = str4 + str5 + ", ";
+                    }
+                    // Drops the final ", ". This needs at least one recognised action in the
+                    // entry, or Remove gets a negative index and throws.
+                    str4 = str4.Remove(str4.Length - 2);
+                    // sPath is shortened on the first pass. Later passes find no server prefix and
+                    // keep it as it is.
+                    sPath = this.GetShortPath(sPath);
+                    SCItemVersion item = new SCItemVersion(sPath, SCItemType.History, version, author, now, str4, str3);
+                    list.Add(item);
+                }
+                catch (Exception exception)
+                {
+                    throw new Exception(exception.ToString());
+                }
+            }
+            return list;
+        }
+
+        public string GetRepositories(string sRepositoriesRoot, out List<string> listRepositories)
+        {
+            int num;
+            try
+            {
+                string uRLPageText = this.GetURLPageText(sRepositoriesRoot);
+                listRepositories = new List<string>();
+                // The server answers either with an XML index, whose dir elements give names, or
+                // with an HTML listing page.
+                if (uRLPageText.StartsWith("<?xml"))
+                {
+                    XmlDocument document = new XmlDocument();
+                    document.LoadXml(uRLPageText);
+                    foreach (XmlNode node in document.SelectNodes("/svn/index/dir"))
+                    {
+                        listRepositories.Add(node.Attributes["name"].InnerText);
+                    }
+                }
+                else
+                {
+                    string str2 = "Unable to retrieve the list of repositories from the server. Please specify the full path to Subversion repository.";
+                    if (!this.ValidRepositoriesHTML(uRLPageText))
+                    {
+                        return str2;
+                    }
+                    int index = uRLPageText.IndexOf("<ul>");
+                    int num3 = uRLPageText.IndexOf("</ul>");
+                    if ((index < 0) || (num3 < 0))
+                    {
+                        return str2;
+                    }
+                    // Keeps only the text between <ul> and </ul>; 4 is the length of "<ul>".
+                    uRLPageText = uRLPageText.Substring(index + 4, (num3 - index) - 4).Trim();
+                    // Splitting each link on "\">" and "/<" puts the displayed repository names at
+                    // the odd indexes. That is why the loop starts at 1 and steps by 2.
+                    string[] strArray = uRLPageText.Split(new string[] { "\">", "/<" }, StringSplitOptions.RemoveEmptyEntries);
+                    for (num = 1; num < strArray.Length; num += 2)
+                    {
+                        listRepositories.Add(strArray[num]);
+                    }
+                }
+            }
+            catch (WebException exception3)
+            {
+                listRepositories = null;
+                return exception3.Message;
+            }
+            catch (Exception exception2)
+            {
+                listRepositories = null;
+                return exception2.Message;
+            }
+            return string.Empty;
+        }
+
+        public string GetURLPageText(string url)
+        {
+            if (url.StartsWith("https://", StringComparison.InvariantCultureIgnoreCase))
+            {
+                // This policy is installed process-wide through ServicePointManager and stays in
+                // effect for later requests.
+                ServicePointManager.CertificatePolicy = new AcceptAllCertificatePolicy();
+            }
+            ASCIIEncoding enc = new ASCIIEncoding();
+            HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
+            request.Credentials = new NetworkCredential(this.Provider.Username, this.Provider.Password);
+            request.PreAuthenticate = true;
+            // 0x7530 is 30000 ms, a 30 second timeout.
+            request.Timeout = 0x7530;
+            using (HttpWebResponse response = (HttpWebResponse) request.GetResponse())
+            {
+                using (StreamReader reader = new StreamReader(response.GetResponseStream(), enc))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
+        }
+
+        public XmlDocument GetVersionClient(out string sError)
+        {
+            // No --xml and no credentials: the version query needs neither.
+            return this.Execute(" --version", false, false, out sError);
+        }
+
+        private string GetParamVersionFilter(VersionFilter filterType, object filterObject)
+        {
+            if (filterType != VersionFilter.ByDate)
+            {
+                if (filterType == VersionFilter.Latest)
+                {
+                    return string.Empty;
+                }
+                if (filterType != VersionFilter.ByVersion)
+                {
+                    throw new NotImplementedException(string.Format("LoadVersion: Filter = {0} - {1}.", ((int) filterType).ToString(), filterType.ToString()));
+                }
+                // ByVersion gives, for example, -r42. Any other filter type throws.
+                return string.Format(" -r{0}", filterObject.ToString());
+            }
+            // ByDate expects filterObject to be a DateTime. For example, noon on 5 March of year Y
+            // gives -r {"Y-03-05 12:00"}.
+            DateTime time2 = (DateTime) filterObject;
+            string str2 = time2.ToString("yyyy'-'MM'-'dd' 'HH':'mm");
+            return (" -r {\"" + str2 + "\"}");
+        }
+
+        private string GetShortPath(string FullPath)
+        {
+            if (FullPath.StartsWith(this.Provider.LongServerName))
+            {
+                return FullPath.Substring(this.Provider.LongServerName.Length + 1);
+            }
+            return FullPath;
+        }
+
+        public XmlDocument info(string sourcePath, out string sError)
+        {
+            sourcePath = this.NeedEscapePath(sourcePath) ? this.EscapePath(sourcePath) : sourcePath;
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " info \"%1\" ";
+            string[] cmdParam = new string[] { sourcePath };
+            string args = provider.GetCmdLine(cmdId, "info", defaultCmdLine, cmdParam);
+            return this.Execute(args, out sError);
+        }
+
+        public bool IsLocked(string sourceFile)
+        {
+            string str;
+            XmlDocument document = this.status(sourceFile, out str);
+            if (!string.IsNullOrEmpty(str))
+            {
+                return false;
+            }
+            // A file counts as locked only when a lock element is present in its working-copy
+            // status. Any svn error is reported as not locked.
+            XmlNode node = document.SelectSingleNode("/status/target/entry/wc-status/lock");
+            return (node != null);
+        }
+
+        public bool Lock(string sourceFile, out string sError)
+        {
+            sourceFile = this.NeedEscapePath(sourceFile) ? this.EscapePath(sourceFile) : sourceFile;
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " lock \"%1\" ";
+            string[] cmdParam = new string[] { sourceFile };
+            string args = provider.GetCmdLine(cmdId, "lock", defaultCmdLine, cmdParam);
+            this.Execute(args, false, out sError);
+            return string.IsNullOrEmpty(sError);
+        }
+
+        public XmlDocument log(string sourcePath, out string sError)
+        {
+            sourcePath = this.NeedEscapePath(sourcePath) ? this.EscapePath(sourcePath) : sourcePath;
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " log \"%1\" -v ";
+            string[] cmdParam = new string[] { sourcePath };
+            string args = provider.GetCmdLine(cmdId, "log", defaultCmdLine, cmdParam);
+
+            return this.Execute(args, out sError);
+        }
+
+        public XmlDocument status(string sourcePath, out string sError)
+        {
+            // Only URL-like paths are escaped, so local paths containing these characters are left
+            // untouched.
+            if (sourcePath.StartsWith("http", StringComparison.InvariantCultureIgnoreCase) || sourcePath.StartsWith("svn", StringComparison.InvariantCultureIgnoreCase) || sourcePath.StartsWith("file", StringComparison.InvariantCultureIgnoreCase))
+            {
+                sourcePath = this.NeedEscapePath(sourcePath) ? this.EscapePath(sourcePath) : sourcePath;
+            }
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " status \"%1\" ";
+            string[] cmdParam = new string[] { sourcePath };
+            string args = provider.GetCmdLine(cmdId, "status", defaultCmdLine, cmdParam);
+            return this.Execute(args, out sError);
+        }
+
+        public bool UnLock(string sourceFile, out string sError)
+        {
+            sourceFile = this.NeedEscapePath(sourceFile) ? this.EscapePath(sourceFile) : sourceFile;
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " unlock \"%1\" ";
+            string[] cmdParam = new string[] { sourceFile };
+            string args = provider.GetCmdLine(cmdId, "unlock", defaultCmdLine, cmdParam);
+            this.Execute(args, false, out sError);
+            return string.IsNullOrEmpty(sError);
+        }
+
+        public bool UndoCheckOut(string localPath, out string sError)
+        {
+            SvnProvider provider = this.Provider;
+            string cmdId = "Subversion\\Commands";
+            string defaultCmdLine = " revert \"%1\" ";
+            string[] cmdParam = new string[] { localPath };
+            string args = provider.GetCmdLine(cmdId, "revert", defaultCmdLine, cmdParam);
+            this.Execute(args, false, out sError);
+            return string.IsNullOrEmpty(sError);
+        }
+
+        private char[] NeedEscapePathChars
+        {
+            get
+            {
+                // A new array is built on each access. These characters are encoded in URLs before
+                // they are passed to svn.
+                return new char[] { '@', '#', ';', '^', '{', '}', '[', ']' };
+            }
+        }
+
+        private bool NeedEscapePath(string file)
+        {
+            return (file.IndexOfAny(this.NeedEscapePathChars) != -1);
+        }
+
+        /// <summary>
+        /// Maps the svn action codes A, D, M and R to words. Each word appears at most once, and
+        /// the list is sorted alphabetically. Unknown codes are skipped.
+        /// </summary>
+        private List<string> ParseXmlActions(XmlNodeList nodeList)
+        {
+            string item = "Added";
+            string str2 = "Deleted";
+            string str3 = "Modified";
+            string str4 = "Replaced";
+            List<string> list = new List<string>();
+            foreach (XmlNode node in nodeList)
+            {
+                string str5 = node.Attributes["action"].InnerText;
+                if (str5 != null)
+                {
+                    switch (str5)
+                    {
+                        case "A":
+                            if (!list.Contains(item))
+                            {
+                                list.Add(item);
+                            }
+                            break;
+
+                        case "D":
+                            if (!list.Contains(str2))
+                            {
+                                list.Add(str2);
+                            }
+                            break;
+
+                        case "M":
+                            if (!list.Contains(str3))
+                            {
+                                list.Add(str3);
+                            }
+                            break;
+
+                        case "R":
+                            if (!list.Contains(str4))
+                            {
+                                list.Add(str4);
+                            }
+                            break;
+                    }
+                }
+            }
+            list.Sort();
+            return list;
+        }
+
+        private bool ValidRepositoriesHTML(string sText)
+        {
+            int index = sText.IndexOf("<title>", StringComparison.OrdinalIgnoreCase);
+            int num3 = sText.IndexOf("</title>", StringComparison.OrdinalIgnoreCase);
+            if ((index < 0) || (num3 < 0))
+            {
+                return false;
+            }
+            // 7 is the length of "<title>". The page is accepted only when its title contains both
+            // "Collection" and "Repositories", in any case.
+            string str = sText.Substring(index + 7, (num3 - index) - 7);
+            return ((str.IndexOf("Collection", StringComparison.OrdinalIgnoreCase) > -1) && (str.IndexOf("Repositories", StringComparison.OrdinalIgnoreCase) > -1));
+        }
+    }
+}

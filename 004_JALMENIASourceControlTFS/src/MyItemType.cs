@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+
+namespace JALMENIA.SourceControl.TFS
+{
+    /// <summary>
+    /// Integer values of the library's item type enum, matching MyItem.ItemType.
+    /// </summary>
+    internal static class MyItemType
+    {
+        public static Type SelfType = AssemblyKeeper.GetTfsType(WrapperType.ItemType);
+
+        public static int Any
+        {
+            get { return (int)0; }
+        }
+
+        public static int Folder
+        {
+            get { return (int)1; }
+        }
+
+        public static int File
+        {
+            get { return (int)2; }
+        }
+    }
+}
