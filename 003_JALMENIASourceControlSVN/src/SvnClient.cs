@@ -468,13 +468,13 @@ namespace JALMENIA.SourceControl.SVN
 
         private string GetParamVersionFilter(VersionFilter filterType, object filterObject)
         {
-            if (filterType != VersionFilter.ByDate)
+            if (filterType != VersionFilter.Date)
             {
                 if (filterType == VersionFilter.Latest)
                 {
                     return string.Empty;
                 }
-                if (filterType != VersionFilter.ByVersion)
+                if (filterType != VersionFilter.VersionID)
                 {
                     throw new NotImplementedException(string.Format("LoadVersion: Filter = {0} - {1}.", ((int) filterType).ToString(), filterType.ToString()));
                 }

@@ -10,7 +10,7 @@ namespace JALMENIA.SourceControl.SVN
 	using System.Xml;
 
 	using JALMENIA.SourceControl.Gui;
-	using JALMENIA.SourceControl.Workers;
+	using Workers;
 
 	#endregion
 
@@ -30,7 +30,7 @@ namespace JALMENIA.SourceControl.SVN
 		string RootDir = string.Empty;
 
 		private ExtractionType[] _ExtractionTypes = new ExtractionType[] {
-				new ExtractionType("Latest", VersionFilter.None),
+				new ExtractionType("Latest", VersionFilter.Latest),
 				new ExtractionType("By date", VersionFilter.Date),
 				new ExtractionType("By revision", VersionFilter.VersionID),			
 			};
@@ -620,7 +620,7 @@ namespace JALMENIA.SourceControl.SVN
                 else
                 {
                     // try to get the list of files
-                    List<SCItemVersion> items = this.SVNClient.GetFilesList(LongServerName, VersionFilter.None, null, false, out error);
+                    List<SCItemVersion> items = this.SVNClient.GetFilesList(LongServerName, VersionFilter.Latest, null, false, out error);
                     return "/";
                 }
             }
@@ -646,7 +646,7 @@ namespace JALMENIA.SourceControl.SVN
                         }
                     }
                     // try to get the list of files for partial path
-                    List<SCItemVersion> items = this.SVNClient.GetFilesList(this.LongServerName + partPath, VersionFilter.None, null, false, out error);
+                    List<SCItemVersion> items = this.SVNClient.GetFilesList(this.LongServerName + partPath, VersionFilter.Latest, null, false, out error);
                     if (string.IsNullOrEmpty(error))
                     {
                         return partPath.Substring(1);
@@ -831,7 +831,7 @@ namespace JALMENIA.SourceControl.SVN
 		public override SCResult LoadLastVersion(string sourceFile, out SCLoadedVersion loadedVersion)
 		{
 		    string localFolder = GetLocalRootFolder();
-		    return LoadVersion(sourceFile, localFolder, VersionFilter.None, null, out loadedVersion);
+		    return LoadVersion(sourceFile, localFolder, VersionFilter.Latest, null, out loadedVersion);
 		}
 
 		public override SCResult LoadVersionByDate(string sourceFile, DateTime Date, out SCLoadedVersion loadedVersion)
@@ -930,7 +930,7 @@ namespace JALMENIA.SourceControl.SVN
 			try
 			{				
 				string error;
-				List <SCItemVersion> items = SVNClient.GetFilesList(rootPath, VersionFilter.None, null, false, out error);
+				List <SCItemVersion> items = SVNClient.GetFilesList(rootPath, VersionFilter.Latest, null, false, out error);
 				if (!string.IsNullOrEmpty(error))
 				{
 					List<string> repositories;
@@ -982,7 +982,7 @@ namespace JALMENIA.SourceControl.SVN
 		public override SCResult LoadFolderLatest(string sourceRootFolder, bool bIncludeSubfolders, out List<SCLoadedVersion> loadedVersions, out string localRootFolder)
 		{
             localRootFolder = GetLocalRootFolder();
-            return LoadFolder(sourceRootFolder, localRootFolder, VersionFilter.None, null, bIncludeSubfolders, out loadedVersions);
+            return LoadFolder(sourceRootFolder, localRootFolder, VersionFilter.Latest, null, bIncludeSubfolders, out loadedVersions);
 		}
 
 		public override SCResult LoadFolderByDate(string sourceRootFolder, DateTime Date, bool bIncludeSubfolders, out List<SCLoadedVersion> loadedVersions, out string localRootFolder)

@@ -23,7 +23,8 @@ namespace JALMENIA.SourceControl
 	{
 		File, 
 		Folder,
-		Any
+		Any,
+		History
 	}
 
 	public class SCItemVersion
@@ -98,7 +99,8 @@ namespace JALMENIA.SourceControl
 		FileIsBusy,
 		FileNotExists,
 		NotMapped,
-		Exeption
+		Exeption,
+		EverythingOk
 	}
 	public class SCResult
 	{
