@@ -191,7 +191,7 @@ namespace JALMENIA.SourceControl.TFS
 			this.textPreview.Text = GetPreview();
 		}
 
-		private string GetPreview()
+		internal string GetPreview()
 		{
 			string validationResult = ValidateInputData();
 			if (!String.IsNullOrEmpty(validationResult))

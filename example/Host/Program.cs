@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Xml;
 using JALMENIA.SourceControl;
 using JALMENIA.SourceControl.SVN;
+using JALMENIA.SourceControl.TFS;
 
 namespace JALMENIA.Host
 {
@@ -62,6 +63,8 @@ namespace JALMENIA.Host
 
 		private static BaseSourceControl CreateProvider(string name)
 		{
+			if (name == "tfs")
+				return new TfsProvider();
 			return new SvnProvider();
 		}
 
