@@ -937,7 +937,7 @@ namespace JALMENIA.SourceControl.SVN
 					string error2 = SVNClient.GetRepositories(rootPath, out repositories);
 					if (!string.IsNullOrEmpty(error2))
 					{
-                        if (error.Trim().EndsWith("non-existent in that revision"))
+                        if (error.Trim().EndsWith("non-existent in that revision") || error.Contains("W160013"))
                         {
                             return new SCResult(error, ResultType.EverythingOk);
                         }
