@@ -144,9 +144,11 @@ namespace JALMENIA.Tests
 			using (SettingsForm form = new SettingsForm("tool.exe"))
 			{
 				form.Text = "Tool settings";
-				Timer timer = TestSupport.Drive(
+				TestSupport.Drive(
 					delegate
 					{
+						if (!form.Visible)
+							return false;
 						form.textExe.Text = Path.Combine(folder, "other.exe");
 						form.AcceptButton.PerformClick();
 						return true;
@@ -183,7 +185,6 @@ namespace JALMENIA.Tests
 						return true;
 					});
 				DialogResult result = form.ShowDialog();
-				timer.Stop();
 				Assert.True(warned);
 				Assert.True(stayedOpen);
 				Assert.Equal(DialogResult.OK, result);

@@ -46,31 +46,40 @@ namespace JALMENIA.Tests
 
 		/// <summary>
 		/// Runs the steps in order on WinForms timer ticks while the code under test shows its
-		/// dialogs; a step returns false to be tried again on the next tick. A step may open a nested
-		/// dialog: the next step then runs inside it. After 30 s every open form is closed.
+		/// dialogs; a step returns false to be tried again on the next tick. Each step has a timer
+		/// of its own, started before the step runs, since a step may open a nested dialog and a
+		/// timer does not tick again inside its own handler. After 30 s every open form is closed.
 		/// </summary>
-		public static Timer Drive(params Func<bool>[] steps)
+		public static void Drive(params Func<bool>[] steps)
+		{
+			Chain(steps, 0, DateTime.Now.AddSeconds(30)).Start();
+		}
+
+		private static Timer Chain(Func<bool>[] steps, int index, DateTime deadline)
 		{
 			Timer timer = new Timer();
 			timer.Interval = 100;
-			int next = 0;
-			int ticks = 0;
+			Timer next = null;
 			timer.Tick += delegate
 			{
-				int current = next;
-				if (current >= steps.Length || ++ticks > 300)
+				timer.Stop();
+				if (DateTime.Now > deadline)
 				{
-					timer.Stop();
-					if (ticks > 300)
-						foreach (Form form in new List<Form>(OpenForms<Form>()))
-							form.Close();
+					foreach (Form form in OpenForms<Form>())
+						form.Close();
 					return;
 				}
-				next = current + 1;
-				if (!steps[current]())
-					next = current;
+				if (next == null && index + 1 < steps.Length)
+					next = Chain(steps, index + 1, deadline);
+				if (next != null)
+					next.Start();
+				if (!steps[index]())
+				{
+					if (next != null)
+						next.Stop();
+					timer.Start();
+				}
 			};
-			timer.Start();
 			return timer;
 		}
 
