@@ -40,20 +40,12 @@ namespace JALMENIA.Tests
 		{
 			OpenProvider provider = new OpenProvider();
 			provider.Name = "Main";
-			StringBuilder xml = new StringBuilder();
-			using (XmlWriter writer = XmlWriter.Create(xml))
-			{
-				writer.WriteStartElement("connection");
-				provider.SaveToXmlNode(writer);
-				writer.WriteEndElement();
-			}
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(xml.ToString());
-			Assert.Equal("Main", doc.DocumentElement.Attributes["name"].Value);
+			XmlElement saved = TestSupport.SaveConnection(provider);
+			Assert.Equal("Main", saved.Attributes["name"].Value);
 
 			OpenProvider loaded = new OpenProvider();
 			string error;
-			loaded.LoadFromXmlNode(doc.DocumentElement, out error);
+			loaded.LoadFromXmlNode(saved, out error);
 			Assert.Equal(string.Empty, error);
 			Assert.Equal("Main", loaded.Name);
 			Assert.Equal("Main (Subversion Server)", loaded.ToString());
@@ -64,10 +56,8 @@ namespace JALMENIA.Tests
 		{
 			OpenProvider provider = new OpenProvider();
 			provider.Name = "Kept";
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml("<connection ServerName=\"s\" Protocol=\"http\" Login=\"\" />");
 			string error;
-			provider.LoadFromXmlNode(doc.DocumentElement, out error);
+			provider.LoadFromXmlNode(TestSupport.Connection("<connection ServerName=\"s\" Protocol=\"http\" Login=\"\" />"), out error);
 			Assert.Equal("Error 1006.", error);
 			Assert.Equal("Kept", provider.Name);
 		}

@@ -97,10 +97,8 @@ namespace JALMENIA.Tests
 		{
 			SvnProvider provider = new SvnProvider();
 			provider.LoadSettings(settingsKey);
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(string.Format("<connection ServerName=\"{0}\" Protocol=\"{1}\" Port=\"{2}\" Login=\"\" />", serverName, protocol, port));
 			string error;
-			provider.LoadFromXmlNode(doc.DocumentElement, out error);
+			provider.LoadFromXmlNode(TestSupport.Connection(string.Format("<connection ServerName=\"{0}\" Protocol=\"{1}\" Port=\"{2}\" Login=\"\" />", serverName, protocol, port)), out error);
 			Assert.Equal(string.Empty, error);
 			provider.LocalFolder = TestSupport.NewFolder("svn-local");
 			provider.Connect();

@@ -75,18 +75,9 @@ namespace JALMENIA.Tests
 			SvnProvider provider = new SvnProvider("svn.example", "8443", "https");
 			provider.Username = "user";
 			provider.Password = "secret";
-			StringBuilder xml = new StringBuilder();
-			using (XmlWriter writer = XmlWriter.Create(xml))
-			{
-				writer.WriteStartElement("connection");
-				provider.SaveToXmlNode(writer);
-				writer.WriteEndElement();
-			}
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(xml.ToString());
 			SvnProvider loaded = new SvnProvider();
 			string error;
-			loaded.LoadFromXmlNode(doc.DocumentElement, out error);
+			loaded.LoadFromXmlNode(TestSupport.SaveConnection(provider), out error);
 			Assert.Equal(string.Empty, error);
 			Assert.True(provider.Equals(loaded));
 			Assert.Equal("secret", loaded.Password);
@@ -104,10 +95,8 @@ namespace JALMENIA.Tests
 		[InlineData("ServerName=\"s\" Protocol=\"http\" Port=\"80\" Login=\"u\"", 1302)]
 		public void S2_LoadFromXmlNode_ReportsEachMissingOrBadAttribute(string attributes, int code)
 		{
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml("<connection " + attributes + " />");
 			string error;
-			new SvnProvider().LoadFromXmlNode(doc.DocumentElement, out error);
+			new SvnProvider().LoadFromXmlNode(TestSupport.Connection("<connection " + attributes + " />"), out error);
 			Assert.StartsWith("Error " + code + ".", error);
 		}
 

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Windows.Forms;
+using System.Xml;
+using JALMENIA.SourceControl;
 using JALMENIA.SourceControl.SVN;
 using Xunit;
 
@@ -19,6 +22,28 @@ namespace JALMENIA.Tests
 			string folder = Path.Combine(Path.GetTempPath(), "jalmenia-" + name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
 			Directory.CreateDirectory(folder);
 			return folder;
+		}
+
+		/// <summary>
+		/// The connection as the host saves it: the provider's attributes on one element.
+		/// </summary>
+		public static XmlElement SaveConnection(BaseSourceControl provider)
+		{
+			StringBuilder xml = new StringBuilder();
+			using (XmlWriter writer = XmlWriter.Create(xml))
+			{
+				writer.WriteStartElement("connection");
+				provider.SaveToXmlNode(writer);
+				writer.WriteEndElement();
+			}
+			return Connection(xml.ToString());
+		}
+
+		public static XmlElement Connection(string xml)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(xml);
+			return doc.DocumentElement;
 		}
 
 		/// <summary>

@@ -22,10 +22,8 @@ namespace JALMENIA.Tests
 		private static TfsProvider Connect()
 		{
 			TfsProvider provider = new TfsProvider();
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(string.Format("<connection ServerName=\"tfs-{0}\" Protocol=\"http\" Port=\"8080\" Path=\"tfs\" />", Guid.NewGuid().ToString("N")));
 			string error;
-			provider.LoadFromXmlNode(doc.DocumentElement, out error);
+			provider.LoadFromXmlNode(TestSupport.Connection(string.Format("<connection ServerName=\"tfs-{0}\" Protocol=\"http\" Port=\"8080\" Path=\"tfs\" />", Guid.NewGuid().ToString("N"))), out error);
 			Assert.Equal(string.Empty, error);
 			provider.LocalFolder = TestSupport.NewFolder("tfs-local");
 			provider.Connect();
@@ -105,27 +103,18 @@ namespace JALMENIA.Tests
 		public void T2_ConnectionXml_SavesLoadsAndEquals()
 		{
 			TfsProvider provider = new TfsProvider();
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml("<connection ServerName=\"tfs.example\" Protocol=\"HTTPS\" Port=\"8443\" Path=\"tfs/Coll\" />");
 			string error;
-			provider.LoadFromXmlNode(doc.DocumentElement, out error);
+			provider.LoadFromXmlNode(TestSupport.Connection("<connection ServerName=\"tfs.example\" Protocol=\"HTTPS\" Port=\"8443\" Path=\"tfs/Coll\" />"), out error);
 			Assert.Equal(string.Empty, error);
 			Assert.Equal("https://tfs.example:8443/tfs/Coll", provider.Description);
 
-			StringBuilder xml = new StringBuilder();
-			using (XmlWriter writer = XmlWriter.Create(xml))
-			{
-				writer.WriteStartElement("connection");
-				provider.SaveToXmlNode(writer);
-				writer.WriteEndElement();
-			}
-			doc.LoadXml(xml.ToString());
+			XmlElement saved = TestSupport.SaveConnection(provider);
 			TfsProvider loaded = new TfsProvider();
-			loaded.LoadFromXmlNode(doc.DocumentElement, out error);
+			loaded.LoadFromXmlNode(saved, out error);
 			Assert.True(provider.Equals(loaded));
 			Assert.Equal("tfs.example", loaded.Name);
-			doc.DocumentElement.Attributes["Path"].Value = "tfs/Other";
-			loaded.LoadFromXmlNode(doc.DocumentElement, out error);
+			saved.Attributes["Path"].Value = "tfs/Other";
+			loaded.LoadFromXmlNode(saved, out error);
 			Assert.False(provider.Equals(loaded));
 		}
 
@@ -137,10 +126,8 @@ namespace JALMENIA.Tests
 		[InlineData("ServerName=\"s\" Protocol=\"http\" Port=\"8080\"", 1104)]
 		public void T2_LoadFromXmlNode_ReportsEachMissingOrBadAttribute(string attributes, int code)
 		{
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml("<connection " + attributes + " />");
 			string error;
-			new TfsProvider().LoadFromXmlNode(doc.DocumentElement, out error);
+			new TfsProvider().LoadFromXmlNode(TestSupport.Connection("<connection " + attributes + " />"), out error);
 			Assert.StartsWith("Error " + code + ".", error);
 		}
 
