@@ -49,17 +49,24 @@ namespace JALMENIA.Tests
 		/// <summary>
 		/// Runs a program to its end and returns its output; a non-zero exit code throws.
 		/// </summary>
-		public static string Run(string exe, string args, IDictionary<string, string> environment = null)
+		public static string Run(string exe, string args, IDictionary<string, string> environment = null, string input = null, string folder = null)
 		{
 			ProcessStartInfo info = new ProcessStartInfo(exe, args);
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
 			info.RedirectStandardError = true;
+			info.RedirectStandardInput = input != null;
+			info.WorkingDirectory = folder ?? string.Empty;
 			if (environment != null)
 				foreach (KeyValuePair<string, string> pair in environment)
 					info.EnvironmentVariables[pair.Key] = pair.Value;
 			using (Process process = Process.Start(info))
 			{
+				if (input != null)
+				{
+					process.StandardInput.Write(input);
+					process.StandardInput.Close();
+				}
 				string output = process.StandardOutput.ReadToEnd();
 				string error = process.StandardError.ReadToEnd();
 				process.WaitForExit();
