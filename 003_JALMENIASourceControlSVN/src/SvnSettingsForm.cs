@@ -69,7 +69,7 @@ namespace JALMENIA.SourceControl.SVN
             Label label = new Label();
             label.Text = caption;
             label.Location = new Point(10, top + 3);
-            label.Size = new Size(80, 13);
+            label.AutoSize = true;
             TextBox text = new TextBox();
             text.Location = new Point(95, top);
             text.Size = new Size(275, 21);

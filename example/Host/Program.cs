@@ -206,18 +206,19 @@ namespace JALMENIA.Host
 				cancel.DialogResult = DialogResult.Cancel;
 				cancel.Location = new System.Drawing.Point(335, ok.Top);
 				form.Text = provider.ProviderName;
+				form.ClientSize = new System.Drawing.Size(Math.Max(cancel.Right, provider.Panel.Right) + 12, ok.Bottom + 10);
 				form.Controls.Add(provider.Panel);
 				form.Controls.Add(ok);
 				form.Controls.Add(cancel);
 				form.AcceptButton = ok;
 				form.CancelButton = cancel;
-				form.ClientSize = new System.Drawing.Size(430, ok.Bottom + 10);
-				if (form.ShowDialog() != DialogResult.OK)
+				DialogResult answer = form.ShowDialog();
+				form.Controls.Remove(provider.Panel);
+				if (answer != DialogResult.OK)
 				{
 					Console.WriteLine("cancelled");
 					return;
 				}
-				form.Controls.Remove(provider.Panel);
 			}
 			string error;
 			if (!provider.Validate(provider.Panel, out error))
