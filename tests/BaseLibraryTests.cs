@@ -193,6 +193,10 @@ namespace JALMENIA.Tests
 			Assert.StartsWith(folder + "dbo.", shortened);
 			Assert.EndsWith(".Table.sql", shortened);
 			Assert.Equal(shortened.Substring(0, shortened.Length - 11) + "1.Table.sql", LongPathWorker.GetNextPathVersion);
+			for (int i = 2; i <= 10; i++)
+				Assert.Equal(shortened.Substring(0, shortened.Length - 10 - i.ToString().Length) + i + ".Table.sql", LongPathWorker.GetNextPathVersion);
+			Assert.Equal(shortened.Substring(0, shortened.Length - 12) + "11.Table.sql", LongPathWorker.GetNextPathVersion);
+			Assert.Equal(folder + "a.ccccc.Table.sql", LongPathWorker.GetCorrectPath(folder + "a.b." + new string('c', 30) + ".Table.sql"));
 
 			string windowsFolder = @"C:\" + new string('d', 260) + @"\";
 			Assert.Equal(windowsFolder, LongPathWorker.GetDirectoryName(windowsFolder + "f.sql"));

@@ -77,13 +77,17 @@ namespace JALMENIA.Tests
 			provider.Password = "secret";
 			SvnProvider loaded = new SvnProvider();
 			string error;
-			loaded.LoadFromXmlNode(TestSupport.SaveConnection(provider), out error);
+			XmlElement saved = TestSupport.SaveConnection(provider);
+			Assert.DoesNotContain("secret", saved.OuterXml);
+			loaded.LoadFromXmlNode(saved, out error);
 			Assert.Equal(string.Empty, error);
 			Assert.True(provider.Equals(loaded));
 			Assert.Equal("secret", loaded.Password);
 			Assert.Equal("svn.example", loaded.Name);
 			Assert.False(provider.Equals(new SvnProvider("svn.example", "8080", "https")));
 			Assert.False(provider.Equals(new SvnProvider("svn.example", "8443", "http")));
+			loaded.LoadFromXmlNode(TestSupport.Connection("<connection ServerName=\"s\" Protocol=\"http\" Login=\"u\" Password=\"plain\" />"), out error);
+			Assert.Equal("plain", loaded.Password);
 		}
 
 		[Theory]

@@ -7,6 +7,7 @@ namespace JALMENIA.SourceControl.SVN
     using System.IO;
     using System.Net;
     using System.Text;
+    using System.Threading.Tasks;
     using System.Xml;
 
     /// <summary>
@@ -187,11 +188,13 @@ namespace JALMENIA.SourceControl.SVN
             try
             {
                 process.Start();
-                // Standard output is read to the end before WaitForExit. Otherwise a full output
-                // pipe could block the child process and the wait would never return.
+                // Standard error is read alongside, and standard output to the end before
+                // WaitForExit. Otherwise a full pipe could block the child process and the wait
+                // would never return.
+                Task<string> errorReader = process.StandardError.ReadToEndAsync();
                 string str = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
-                sError = process.StandardError.ReadToEnd();
+                sError = errorReader.Result;
                 process.Close();
                 if (!string.IsNullOrEmpty(sError))
                 {
@@ -350,14 +353,15 @@ namespace JALMENIA.SourceControl.SVN
                     XmlNode node2 = node.SelectSingleNode("author");
                     string author = (node2 != null) ? node2.InnerText : string.Empty;
                     DateTime now = DateTime.Now;
-                    // An unparseable or odd date falls back to the current time. A missing date or
-                    // msg element makes the lookup return null, which throws and is rethrown
-                    // below.
-                    if (!DateTime.TryParse(node.SelectSingleNode("date").InnerText, out now))
+                    // A missing, unparseable or odd date falls back to the current time, and a
+                    // missing msg element (paths hidden by access rules) to an empty message.
+                    XmlNode dateNode = node.SelectSingleNode("date");
+                    if ((dateNode == null) || !DateTime.TryParse(dateNode.InnerText, out now))
                     {
                         now = DateTime.Now;
                     }
-                    string str3 = node.SelectSingleNode("msg").InnerText;
+                    XmlNode msgNode = node.SelectSingleNode("msg");
+                    string str3 = (msgNode != null) ? msgNode.InnerText : string.Empty;
                     XmlNodeList nodeList = node.SelectNodes("paths/path");
                     List<string> list3 = this.ParseXmlActions(nodeList);
                     string str4 = string.Empty;
@@ -365,9 +369,11 @@ namespace JALMENIA.SourceControl.SVN
                     {
                         str4 = str4 + str5 + ", ";
                     }
-                    // Drops the final ", ". This needs at least one recognised action in the
-                    // entry, or Remove gets a negative index and throws.
-                    str4 = str4.Remove(str4.Length - 2);
+                    // Drops the final ", "; an entry with no recognised action keeps an empty text.
+                    if (str4.Length > 0)
+                    {
+                        str4 = str4.Remove(str4.Length - 2);
+                    }
                     // sPath is shortened on the first pass. Later passes find no server prefix and
                     // keep it as it is.
                     sPath = this.GetShortPath(sPath);
@@ -445,7 +451,7 @@ namespace JALMENIA.SourceControl.SVN
                 // effect for later requests.
                 ServicePointManager.CertificatePolicy = new AcceptAllCertificatePolicy();
             }
-            ASCIIEncoding enc = new ASCIIEncoding();
+            UTF8Encoding enc = new UTF8Encoding();
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
             request.Credentials = new NetworkCredential(this.Provider.Username, this.Provider.Password);
             request.PreAuthenticate = true;

@@ -6,6 +6,8 @@ namespace JALMENIA.SourceControl.SVN
 	using System.Collections.Generic;
 	using System.Drawing;
 	using System.IO;
+	using System.Security.Cryptography;
+	using System.Text;
 	using System.Windows.Forms;
 	using System.Xml;
 
@@ -761,6 +763,17 @@ namespace JALMENIA.SourceControl.SVN
 				else
 				{
 					Password = attr.InnerText.Trim();
+					// SaveToXmlNode encrypts the password; one saved in plain text is taken as it is.
+					try
+					{
+						Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Password), null, DataProtectionScope.CurrentUser));
+					}
+					catch (FormatException)
+					{
+					}
+					catch (CryptographicException)
+					{
+					}
 				}
 			}
 
@@ -773,7 +786,9 @@ namespace JALMENIA.SourceControl.SVN
 			writer.WriteAttributeString ("Protocol", this.Protocol);
 			writer.WriteAttributeString ("Port", this.Port);
 			writer.WriteAttributeString("Login", this.Username);
-			writer.WriteAttributeString("Password", this.Password);
+			// The password is saved encrypted for the current user.
+			writer.WriteAttributeString("Password", string.IsNullOrEmpty(this.Password) ? string.Empty :
+				Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(this.Password), null, DataProtectionScope.CurrentUser)));
 
             base.SaveToXmlNode(writer);
         }
@@ -1496,7 +1511,8 @@ namespace JALMENIA.SourceControl.SVN
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			// The fields that Equals compares, without regard to case.
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.ServerName + "|" + this.Protocol + "|" + this.Port);
 		}
 
 		public override string VersionUnitName

@@ -283,7 +283,8 @@ namespace JALMENIA.SourceControl.TFS
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			// The fields that Equals compares, without regard to case.
+			return StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.ServerName + "|" + this.Protocol + "|" + this.Port + "|" + this.RepositoryPath);
 		}
 
 		#endregion

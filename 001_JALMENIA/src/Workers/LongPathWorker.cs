@@ -28,9 +28,9 @@ namespace Workers
         private static int EndPosition = 0;
         private static string LastPath = string.Empty;
         /// <summary>
-        /// Returns LastPath with the character at EndPosition replaced by Index, keeping the
-        /// length. E.g. "a.bbb.ccc.x.y" with EndPosition 8 gives "a.bbb.cc1.x.y", then
-        /// "a.bbb.cc2.x.y". Empty when nothing was recorded.
+        /// Returns LastPath with the characters ending at EndPosition replaced by Index, keeping
+        /// the length. E.g. "a.bbb.ccc.x.y" with EndPosition 8 gives "a.bbb.cc1.x.y", then
+        /// "a.bbb.cc2.x.y", and later "a.bbb.c10.x.y". Empty when nothing was recorded.
         /// </summary>
         public static string GetNextPathVersion
         {
@@ -40,11 +40,9 @@ namespace Workers
                 if (string.IsNullOrEmpty(res) || LongPathWorker.EndPosition == 0)
                     return string.Empty;
                 string firstPart = res.Substring(0, LongPathWorker.EndPosition - (LongPathWorker.Index.ToString().Length - 1));
-                int oldEndPosition = LongPathWorker.EndPosition + LongPathWorker.Index.ToString().Length - 1;
                 firstPart = firstPart + LongPathWorker.Index.ToString();
                 firstPart = firstPart + res.Substring(LongPathWorker.EndPosition + 1, res.Length - LongPathWorker.EndPosition - 1);
                 LongPathWorker.Index++;
-                LongPathWorker.EndPosition = oldEndPosition;
                 return firstPart;
             }
         }
@@ -78,9 +76,10 @@ namespace Workers
 
         /// <summary>
         /// Shortens only file names split by '.' into four or five parts; the last two parts are
-        /// kept. Half the excess comes off the third part (five parts only) where it is long
-        /// enough, the rest off the first two. E.g. excess 10 on "a.bbbbbbbb.cccccccc.x.y" gives
-        /// "a.bbb.ccc.x.y". Fewer than four parts, or too little to cut, gives null.
+        /// kept. Half the excess, or more where the first two parts must keep a character, comes
+        /// off the third part (five parts only) where it is long enough, the rest off the first
+        /// two. E.g. excess 10 on "a.bbbbbbbb.cccccccc.x.y" gives "a.bbb.ccc.x.y". Fewer than four
+        /// parts, or too little to cut, gives null.
         /// </summary>
         public static string ValidatePathLength(string path)
         {
@@ -99,7 +98,7 @@ namespace Workers
                     part2 = string.Empty;
                 if ((part1+part2).Length <= over)
                     return null;
-                int div2 = over / 2;
+                int div2 = Math.Max(over / 2, over - part1.Length + 1);
 
                 if (part2.Length >= div2)
                 {

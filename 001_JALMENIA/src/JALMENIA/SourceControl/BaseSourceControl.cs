@@ -565,13 +565,14 @@ namespace JALMENIA.SourceControl
 				if (Int32.TryParse(sNum, out num))
 				{
 					// Replace works on the whole string, so every occurrence of the same %N
-					// changes at once.
+					// changes at once. The value's own '%' signs are escaped until the end, so
+					// later passes leave them alone.
 					if (bReplace && (num <= arg.Length))
-						cmdLine = cmdLine.Replace("%" + sNum, arg[num -1]);
+						cmdLine = cmdLine.Replace("%" + sNum, arg[num -1].Replace("%", PROXY_CHAR));
 				}
 			}while (bReplace == true && startPos != cArr.Length);
 			
-			// Restores each escaped "%%" as one '%'.
+			// Restores each escaped "%%" as one '%', and the values' own '%' signs.
 			cmdLine = cmdLine.Replace(PROXY_CHAR, "%");
 			return cmdLine;
 		}

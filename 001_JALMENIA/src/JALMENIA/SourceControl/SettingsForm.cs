@@ -176,23 +176,25 @@ namespace JALMENIA.SourceControl
 
         private void buttonBrowse_Click(object sender, EventArgs e)
         {
-            OpenFileDialog od = new OpenFileDialog();
-            od.Filter = "Executable files (*.exe)|*.exe|All files(*.*)|*.*";
-            od.FilterIndex = 0;
-            od.FileName = DesiredExe;
-            try
+            using (OpenFileDialog od = new OpenFileDialog())
             {
-                // Empty or invalid text makes GetDirectoryName throw, which falls back to Program
-                // Files.
-                od.InitialDirectory = Path.GetDirectoryName(this.textExe.Text);
+                od.Filter = "Executable files (*.exe)|*.exe|All files(*.*)|*.*";
+                od.FilterIndex = 0;
+                od.FileName = DesiredExe;
+                try
+                {
+                    // Empty or invalid text makes GetDirectoryName throw, which falls back to
+                    // Program Files.
+                    od.InitialDirectory = Path.GetDirectoryName(this.textExe.Text);
+                }
+                catch
+                {
+                    od.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+                }
+                if (od.ShowDialog() != DialogResult.OK)
+                    return;
+                this.textExe.Text = od.FileName;
             }
-            catch
-            {
-                od.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
-            }
-            if (od.ShowDialog() != DialogResult.OK)
-                return;
-            this.textExe.Text = od.FileName;
         }
         
     }
