@@ -1,5 +1,5 @@
-// Stand-in for the TFS client and server: only what the 004 wrappers call, written from those
-// calls. The user is the current OS user; services are created for this server and kept.
+// Stand-in for the TFS client and server: only what the TFS provider's wrappers call, written from
+// those calls. The user is the current OS user; services are created for this server and kept.
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,5 @@
-// Stand-in for the TFS version-control client: the enums and the plain types that the 004
-// wrappers read, written from those calls; not the real library.
+// Stand-in for the TFS version-control client: the enums and the plain types that the TFS
+// provider's wrappers read, written from those calls; not the real library.
 using System;
 using System.IO;
 

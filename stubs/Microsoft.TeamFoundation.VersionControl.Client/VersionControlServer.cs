@@ -1,5 +1,5 @@
-// Stand-in for the TFS version-control service: the members the 004 wrappers look up, working on
-// the in-memory state of this server's URL; not the real library.
+// Stand-in for the TFS version-control service: the members the TFS provider's wrappers look up,
+// working on the in-memory state of this server's URL; not the real library.
 using System;
 using System.Collections.Generic;
 using Microsoft.TeamFoundation.Client;

@@ -1,5 +1,6 @@
-// Stand-in for the TFS version-control client: version specs as the 004 wrappers build them
-// (Latest, and T, C<n>, D<date>, L<name>[@scope] through ParseSingleSpec); not the real library.
+// Stand-in for the TFS version-control client: version specs as the TFS provider's wrappers build
+// them (Latest, and T, C<n>, D<date>, L<name>[@scope] through ParseSingleSpec); not the real
+// library.
 using System;
 using System.Globalization;
 
