@@ -17,7 +17,7 @@ namespace JALMENIA.Tests
 		private const string COMMANDS_KEY = @"Software\TalriNor\SQL Examiner\SourceControlProviders\JalmeniaTests";
 
 		[Fact]
-		public void B1_GetCmdLine_FillsPlaceholders_KeepsEscapes_AndTakesRegistryOverride()
+		public void GetCmdLine_FillsPlaceholders_KeepsEscapes_AndTakesRegistryOverride()
 		{
 			OpenProvider provider = new OpenProvider();
 			Assert.Equal("get a -o b", provider.GetCmdLine("JalmeniaTests", "unset", "get %1 -o %2", "a", "b"));
@@ -28,7 +28,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void B1_GetCmdLine_LeavesEscapedPercentNumbersBeyondArgumentsAndBareSigns()
+		public void GetCmdLine_LeavesEscapedPercentNumbersBeyondArgumentsAndBareSigns()
 		{
 			OpenProvider provider = new OpenProvider();
 			Assert.Equal("%1 is a", provider.GetCmdLine("JalmeniaTests", "unset", "%%1 is %1", "a"));
@@ -36,7 +36,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void B2_ConnectionName_SavesLoadsAndShows()
+		public void ConnectionName_SavesLoadsAndShows()
 		{
 			OpenProvider provider = new OpenProvider();
 			provider.Name = "Main";
@@ -52,7 +52,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void B2_LoadFromXmlNode_WithoutName_GivesError1006AndKeepsName()
+		public void LoadFromXmlNode_WithoutName_GivesError1006AndKeepsName()
 		{
 			OpenProvider provider = new OpenProvider();
 			provider.Name = "Kept";
@@ -63,7 +63,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void B3_LocalFolders_VacantNames_AndReadOnlyFiles()
+		public void LocalFolders_VacantNames_AndReadOnlyFiles()
 		{
 			OpenProvider provider = new OpenProvider();
 			string appFolder = provider.LocalFolder;
@@ -95,7 +95,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void B3_DeleteFolder_StopsAtReadOnlyFile_ThenDeletesAll()
+		public void DeleteFolder_StopsAtReadOnlyFile_ThenDeletesAll()
 		{
 			OpenProvider provider = new OpenProvider();
 			string folder = TestSupport.NewFolder("b3d");
@@ -114,7 +114,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void B4_ConvertToDefaultCoding_AndPathDelimiters()
+		public void ConvertToDefaultCoding_AndPathDelimiters()
 		{
 			OpenProvider provider = new OpenProvider();
 			string text = "CREATE TABLE [t] -- " + Encoding.Default.GetString(Encoding.Default.GetBytes("é"));
@@ -124,7 +124,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void B5_SettingsForm_RefusesOkUntilThePathIsTheWantedExe()
+		public void SettingsForm_RefusesOkUntilThePathIsTheWantedExe()
 		{
 			string folder = TestSupport.NewFolder("b5");
 			string exe = Path.Combine(folder, "tool.exe");
@@ -182,7 +182,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void B6_LongPathWorker_ShortensLongFileNamesAndNumbersThem()
+		public void LongPathWorker_ShortensLongFileNamesAndNumbersThem()
 		{
 			string folder = "/" + new string('d', 240) + "/";
 			string longName = folder + "dbo.bbbbbbbbbbbbbbbbbbbb.cccccccccccccccccccc.Table.sql";
@@ -205,7 +205,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void B6_ValidatePathLength_RefusesNamesItCannotShorten()
+		public void ValidatePathLength_RefusesNamesItCannotShorten()
 		{
 			string folder = "/" + new string('d', 250) + "/";
 			Assert.Null(LongPathWorker.ValidatePathLength(folder + "dbo.Table.sql"));
@@ -215,7 +215,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void P1_DepotInfoClone_CopiesTheNameAndSharesPaths()
+		public void DepotInfoClone_CopiesTheNameAndSharesPaths()
 		{
 			DepotInfo depot = new DepotInfo("depot", new List<string> { "//depot/db" });
 			DepotInfo copy = (DepotInfo)depot.Clone();

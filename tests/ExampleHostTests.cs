@@ -6,7 +6,7 @@ using Xunit;
 namespace JALMENIA.Tests
 {
 	/// <summary>
-	/// E1: the example host started as a program, for each provider, one command per input line.
+	/// The example host started as a program, for each provider, one command per input line.
 	/// </summary>
 	public class ExampleHostTests : IClassFixture<SvnFixture>
 	{
@@ -27,7 +27,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void E1_Svn_ConnectsListsGetsAndShowsHistory()
+		public void Svn_ConnectsListsGetsAndShowsHistory()
 		{
 			RegistryWork.SetValue("SvnExe", @"Software\JALMENIA\Host\Subversion", "/usr/bin/svn");
 			string[] output = RunHost("svn", "<connection ServerName=\"" + fixture.Shared + "\" Protocol=\"file\" Port=\"\" Login=\"\" />",
@@ -43,7 +43,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void E1_Tfs_MapsAddsChecksInLabelsAndShowsHistory()
+		public void Tfs_MapsAddsChecksInLabelsAndShowsHistory()
 		{
 			string workspace = TestSupport.NewFolder("host-ws");
 			File.WriteAllText(Path.Combine(workspace, "a.sql"), "a");

@@ -28,7 +28,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S1_Panel_ProtocolsPortDigitsFileRepository_AndValidate()
+		public void Panel_ProtocolsPortDigitsFileRepository_AndValidate()
 		{
 			SvnProvider provider = new SvnProvider();
 			using (Form form = new Form())
@@ -70,7 +70,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S2_ConnectionXml_SavesLoadsAndEquals()
+		public void ConnectionXml_SavesLoadsAndEquals()
 		{
 			SvnProvider provider = new SvnProvider("svn.example", "8443", "https");
 			provider.Username = "user";
@@ -97,7 +97,7 @@ namespace JALMENIA.Tests
 		[InlineData("ServerName=\"s\" Protocol=\"http\" Port=\"80a\" Login=\"\"", 1204)]
 		[InlineData("ServerName=\"s\" Protocol=\"http\" Port=\"80\"", 1301)]
 		[InlineData("ServerName=\"s\" Protocol=\"http\" Port=\"80\" Login=\"u\"", 1302)]
-		public void S2_LoadFromXmlNode_ReportsEachMissingOrBadAttribute(string attributes, int code)
+		public void LoadFromXmlNode_ReportsEachMissingOrBadAttribute(string attributes, int code)
 		{
 			string error;
 			new SvnProvider().LoadFromXmlNode(TestSupport.Connection("<connection " + attributes + " />"), out error);
@@ -117,9 +117,9 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S3_SettingsDialog_SavesExeAndProxy_LoadSettingsAndVerifySettings()
+		public void SettingsDialog_SavesExeAndProxy_LoadSettingsAndVerifySettings()
 		{
-			string key = SvnFixture.SETTINGS_KEY + @"\S3-" + Guid.NewGuid().ToString("N");
+			string key = SvnFixture.SETTINGS_KEY + @"\Settings-" + Guid.NewGuid().ToString("N");
 			string folder = TestSupport.NewFolder("s3");
 			string svnExe = Path.Combine(folder, "svn.exe");
 			TestSupport.Run("ln", "-s /usr/bin/svn \"" + svnExe + "\"");
@@ -168,9 +168,9 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S3_VerifySettings_RefusesAMissingFileAndAProgramThatIsNotSvn()
+		public void VerifySettings_RefusesAMissingFileAndAProgramThatIsNotSvn()
 		{
-			string key = SvnFixture.SETTINGS_KEY + @"\S3-" + Guid.NewGuid().ToString("N");
+			string key = SvnFixture.SETTINGS_KEY + @"\Settings-" + Guid.NewGuid().ToString("N");
 			SvnProvider provider = new SvnProvider();
 			string error;
 			RegistryWork.SetValue("SvnExe", key + @"\Subversion", "/no/such/svn.exe");
@@ -185,7 +185,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S4_Connect_AndGetRoot_OverFileAndHttp()
+		public void Connect_AndGetRoot_OverFileAndHttp()
 		{
 			SvnProvider local = fixture.Connect(fixture.Shared);
 			string error;
@@ -201,7 +201,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S5_LoadFilesList_FiltersByType_ListsRepositories_AndMissingPathIsOk()
+		public void LoadFilesList_FiltersByType_ListsRepositories_AndMissingPathIsOk()
 		{
 			SvnProvider provider = fixture.Connect(fixture.Shared);
 			List<SCItemVersion> items;
@@ -226,7 +226,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S6_GetFile_Latest_ByDate_ByRevision()
+		public void GetFile_Latest_ByDate_ByRevision()
 		{
 			SvnProvider provider = fixture.Connect(fixture.Shared);
 			SCLoadedVersion loaded;
@@ -245,7 +245,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S6_GetFile_RefusesAFolderAndAMissingFile()
+		public void GetFile_RefusesAFolderAndAMissingFile()
 		{
 			SvnProvider provider = fixture.Connect(fixture.Shared);
 			SCLoadedVersion loaded;
@@ -256,7 +256,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S7_GetFolder_Latest_ByDate_ByRevision_WithAndWithoutSubfolders()
+		public void GetFolder_Latest_ByDate_ByRevision_WithAndWithoutSubfolders()
 		{
 			SvnProvider provider = fixture.Connect(fixture.Shared);
 			List<SCLoadedVersion> loaded;
@@ -278,7 +278,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S8_History_ActionsMessages_AndIsLastVersion()
+		public void History_ActionsMessages_AndIsLastVersion()
 		{
 			SvnProvider provider = fixture.Connect(fixture.Shared);
 			List<SCItemVersion> versions;
@@ -301,7 +301,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S9_WorkingCopy_CheckoutAddCheckinUndoDelete()
+		public void WorkingCopy_CheckoutAddCheckinUndoDelete()
 		{
 			string repository = fixture.NewRepository("s9");
 			SvnProvider provider = fixture.Connect(repository);
@@ -349,7 +349,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S9_WorkingCopy_ErrorsComeBackAsResults()
+		public void WorkingCopy_ErrorsComeBackAsResults()
 		{
 			SvnProvider provider = fixture.Connect(fixture.Shared);
 			string outside = Path.Combine(TestSupport.NewFolder("s9-outside"), "x.sql");
@@ -365,7 +365,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S10_Tags_FromTrunkAndBranch_AndLabelRules()
+		public void Tags_FromTrunkAndBranch_AndLabelRules()
 		{
 			string repository = fixture.NewRepository("s10");
 			SvnProvider provider = fixture.Connect(repository);
@@ -387,7 +387,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S11_PathRules()
+		public void PathRules()
 		{
 			SvnProvider provider = new SvnProvider();
 			Assert.Null(provider.CheckPath("$/trunk/db/a.sql", false));
@@ -404,9 +404,9 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void S12_ProxyOptionsReachHttpCommands_AndCommandsComeFromTheRegistry()
+		public void ProxyOptionsReachHttpCommands_AndCommandsComeFromTheRegistry()
 		{
-			string key = SvnFixture.SETTINGS_KEY + @"\S12-" + Guid.NewGuid().ToString("N");
+			string key = SvnFixture.SETTINGS_KEY + @"\Proxy-" + Guid.NewGuid().ToString("N");
 			RegistryWork.SetValue("SvnExe", key + @"\Subversion", "/usr/bin/svn");
 			RegistryWork.SetValue("EnableProxy", key + @"\Subversion", "True");
 			RegistryWork.SetValue("ProxyServer", key + @"\Subversion", "127.0.0.1");

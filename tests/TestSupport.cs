@@ -132,7 +132,7 @@ namespace JALMENIA.Tests
 
 	/// <summary>
 	/// The Subversion provider with naming switched on and the base library's protected helpers
-	/// opened, so the base jobs run through a real provider.
+	/// opened, so the base library is tested through a real provider.
 	/// </summary>
 	internal class OpenProvider : SvnProvider
 	{

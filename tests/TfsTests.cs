@@ -70,7 +70,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T1_Panel_PreviewsTheUrl_AndValidate()
+		public void Panel_PreviewsTheUrl_AndValidate()
 		{
 			TfsProvider provider = new TfsProvider();
 			Control group = provider.Panel.Controls["groupParams"];
@@ -100,7 +100,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T2_ConnectionXml_SavesLoadsAndEquals()
+		public void ConnectionXml_SavesLoadsAndEquals()
 		{
 			TfsProvider provider = new TfsProvider();
 			string error;
@@ -124,7 +124,7 @@ namespace JALMENIA.Tests
 		[InlineData("ServerName=\"s\" Protocol=\"ftp\" Port=\"8080\" Path=\"\"", 1102)]
 		[InlineData("ServerName=\"s\" Protocol=\"http\" Port=\"80a\" Path=\"\"", 1103)]
 		[InlineData("ServerName=\"s\" Protocol=\"http\" Port=\"8080\"", 1104)]
-		public void T2_LoadFromXmlNode_ReportsEachMissingOrBadAttribute(string attributes, int code)
+		public void LoadFromXmlNode_ReportsEachMissingOrBadAttribute(string attributes, int code)
 		{
 			string error;
 			new TfsProvider().LoadFromXmlNode(TestSupport.Connection("<connection " + attributes + " />"), out error);
@@ -132,7 +132,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T3_Connect_ReachesTheServer_AndRefusesWrongInput()
+		public void Connect_ReachesTheServer_AndRefusesWrongInput()
 		{
 			TfsProvider provider = Connect();
 			Assert.True(provider.IsExist("$/"));
@@ -144,7 +144,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T4_Browse_FilesList_TeamProjects()
+		public void Browse_FilesList_TeamProjects()
 		{
 			DateTime between;
 			TfsProvider provider = Populated(out between);
@@ -171,7 +171,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T5_GetFile_Latest_ByDate_ByLabel_ByChangeset()
+		public void GetFile_Latest_ByDate_ByLabel_ByChangeset()
 		{
 			DateTime between;
 			TfsProvider provider = Populated(out between);
@@ -192,7 +192,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T5_GetFile_RefusesAFolderAMissingFileAndAMissingLabel()
+		public void GetFile_RefusesAFolderAMissingFileAndAMissingLabel()
 		{
 			DateTime between;
 			TfsProvider provider = Populated(out between);
@@ -204,7 +204,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T6_GetFolder_Latest_ByDate_ByLabel_ByChangeset()
+		public void GetFolder_Latest_ByDate_ByLabel_ByChangeset()
 		{
 			DateTime between;
 			TfsProvider provider = Populated(out between);
@@ -228,7 +228,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T7_History_AndIsLastVersion()
+		public void History_AndIsLastVersion()
 		{
 			DateTime between;
 			TfsProvider provider = Populated(out between);
@@ -252,7 +252,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T8_Labels_CreateReplaceAndList()
+		public void Labels_CreateReplaceAndList()
 		{
 			DateTime between;
 			TfsProvider provider = Populated(out between);
@@ -278,7 +278,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T9_Workspace_AddCheckinCheckoutUndoDelete()
+		public void Workspace_AddCheckinCheckoutUndoDelete()
 		{
 			TfsProvider provider = Connect();
 			workspace = TestSupport.NewFolder("tfs-ws");
@@ -317,7 +317,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T9_DeleteEmptyFolders_PendsTheDeleteOfFoldersWithoutFiles()
+		public void DeleteEmptyFolders_PendsTheDeleteOfFoldersWithoutFiles()
 		{
 			TfsProvider provider = Connect();
 			workspace = TestSupport.NewFolder("tfs-ws");
@@ -336,7 +336,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T10_ServerFailuresComeBackAsErrorResults()
+		public void ServerFailuresComeBackAsErrorResults()
 		{
 			TfsProvider provider = Connect();
 			workspace = TestSupport.NewFolder("tfs-ws");
@@ -358,7 +358,7 @@ namespace JALMENIA.Tests
 		}
 
 		[Fact]
-		public void T11_PathAndLabelRules()
+		public void PathAndLabelRules()
 		{
 			TfsProvider provider = new TfsProvider();
 			Assert.Null(provider.CheckPath("$/Proj/db/a.sql", false));
