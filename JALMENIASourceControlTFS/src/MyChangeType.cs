@@ -12,52 +12,52 @@ namespace JALMENIA.SourceControl.TFS
 
         public static int None
         {
-            get { return (int)1; }
+            get { return 1; }
         }
 
         public static int Add
         {
-            get { return (int)2; }
+            get { return 2; }
         }
 
         public static int Edit
         {
-            get { return (int)4; }
+            get { return 4; }
         }
 
         public static int Encoding
         {
-            get { return (int)8; }
+            get { return 8; }
         }
 
         public static int Rename
         {
-            get { return (int)16; }
+            get { return 16; }
         }
 
         public static int Delete
         {
-            get { return (int)32; }
+            get { return 32; }
         }
 
         public static int Undelete
         {
-            get { return (int)64; }
+            get { return 64; }
         }
 
         public static int Branch
         {
-            get { return (int)128; }
+            get { return 128; }
         }
 
         public static int Merge
         {
-            get { return (int)256; }
+            get { return 256; }
         }
 
         public static int Lock
         {
-            get { return (int)512; }
+            get { return 512; }
         }
     }
 }

@@ -11,17 +11,17 @@ namespace JALMENIA.SourceControl.TFS
 
         public static int NonDeleted
         {
-            get { return (int)0; }
+            get { return 0; }
         }
 
         public static int Deleted
         {
-            get { return (int)1; }
+            get { return 1; }
         }
 
         public static int Any
         {
-            get { return (int)2; }
+            get { return 2; }
         }
     }
 }

@@ -27,8 +27,7 @@ namespace JALMENIA.SourceControl.TFS
                 {
                     propertyException = SelfType.GetProperty("Exception");
                 }
-                var value = (Exception)propertyException.GetValue(Self, null);
-                return value;
+                return (Exception)propertyException.GetValue(Self, null);
             }
         }
 

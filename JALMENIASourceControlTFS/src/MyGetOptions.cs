@@ -11,22 +11,22 @@ namespace JALMENIA.SourceControl.TFS
 
         public static int None
         {
-            get { return (int)0; }
+            get { return 0; }
         }
 
         public static int Overwrite
         {
-            get { return (int)1; }
+            get { return 1; }
         }
 
         public static int GetAll
         {
-            get { return (int)2; }
+            get { return 2; }
         }
 
         public static int Preview
         {
-            get { return (int)4; }
+            get { return 4; }
         }
     }
 }

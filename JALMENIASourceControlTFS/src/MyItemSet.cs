@@ -34,7 +34,7 @@ namespace JALMENIA.SourceControl.TFS
                 foreach (var value in result)
                 {
                     toRet[i++] = new MyItem(value);
-                };
+                }
                 return toRet;
             }
         }

@@ -11,17 +11,17 @@ namespace JALMENIA.SourceControl.TFS
 
         public static int None
         {
-            get { return (int)0; }
+            get { return 0; }
         }
 
         public static int OneLevel
         {
-            get { return (int)1; }
+            get { return 1; }
         }
 
         public static int Full
         {
-            get { return (int)2; }
+            get { return 2; }
         }
     }
 }
