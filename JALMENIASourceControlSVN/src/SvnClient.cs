@@ -27,25 +27,23 @@ namespace JALMENIA.SourceControl.SVN
 
         public bool AddFile(string sFileName, out string sError)
         {
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " add \"%1\" --parents ";
             string[] cmdParam = new string[] { sFileName };
             // GetCmdLine takes the default template, with %1 and later placeholders, plus the
             // parameter values. The result is a command line that may be overridden under the
             // "Subversion\Commands" key.
-            string args = provider.GetCmdLine(cmdId, "add", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "add", defaultCmdLine, cmdParam);
             this.Execute(args, false, out sError);
             return string.IsNullOrEmpty(sError);
         }
 
         public bool CheckIn(string localFolder, string sComment, out string sError)
         {
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " commit \"%1\" -m \"%2\" ";
             string[] cmdParam = new string[] { localFolder, sComment };
-            string args = provider.GetCmdLine(cmdId, "commit", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "commit", defaultCmdLine, cmdParam);
             this.Execute(args, false, out sError);
             return string.IsNullOrEmpty(sError);
         }
@@ -55,11 +53,10 @@ namespace JALMENIA.SourceControl.SVN
             // Only repository URLs are escaped. Local working-copy paths, as in AddFile or
             // DeleteFile, are passed as they are.
             sourceFolder = this.NeedEscapePath(sourceFolder) ? this.EscapePath(sourceFolder) : sourceFolder;
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " checkout \"%1\" \"%2\" ";
             string[] cmdParam = new string[] { sourceFolder, localFolder };
-            string args = provider.GetCmdLine(cmdId, "checkout", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "checkout", defaultCmdLine, cmdParam);
             if (!bIncludeSubFolders)
             {
                 // -N makes the checkout non-recursive, so only the top folder is fetched.
@@ -73,22 +70,20 @@ namespace JALMENIA.SourceControl.SVN
         {
             sourcePath = this.NeedEscapePath(sourcePath) ? this.EscapePath(sourcePath) : sourcePath;
             destPath = this.NeedEscapePath(destPath) ? this.EscapePath(destPath) : destPath;
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " copy \"%1\" \"%2\" -m \"%3\" ";
             string[] cmdParam = new string[] { sourcePath, destPath, Comment };
-            string args = provider.GetCmdLine(cmdId, "copy", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "copy", defaultCmdLine, cmdParam);
             this.Execute(args, false, out sError);
             return string.IsNullOrEmpty(sError);
         }
 
         public bool DeleteFile(string localFile, out string sError)
         {
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " delete \"%1\" ";
             string[] cmdParam = new string[] { localFile };
-            string args = provider.GetCmdLine(cmdId, "delete", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "delete", defaultCmdLine, cmdParam);
             this.Execute(args, false, out sError);
             return string.IsNullOrEmpty(sError);
         }
@@ -111,11 +106,10 @@ namespace JALMENIA.SourceControl.SVN
         public bool DownloadFolder(string sourceFolder, VersionFilter filterType, object filterObject, string localFolder, bool includeSubFolder, out string sError)
         {
             sourceFolder = this.NeedEscapePath(sourceFolder) ? this.EscapePath(sourceFolder) : sourceFolder;
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " checkout \"%1\" \"%2\" ";
             string[] cmdParam = new string[] { sourceFolder, localFolder };
-            string args = provider.GetCmdLine(cmdId, "checkout", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "checkout", defaultCmdLine, cmdParam);
             try
             {
                 // The target folder is created first, and a failure here is reported through
@@ -159,7 +153,6 @@ namespace JALMENIA.SourceControl.SVN
         /// </summary>
         private XmlDocument Execute(string sParams, bool isXmlSupported, bool needAuth, out string sError)
         {
-            XmlElement element;
             sError = string.Empty;
             Process process = new Process();
             if (isXmlSupported)
@@ -192,7 +185,7 @@ namespace JALMENIA.SourceControl.SVN
                 // WaitForExit. Otherwise a full pipe could block the child process and the wait
                 // would never return.
                 Task<string> errorReader = process.StandardError.ReadToEndAsync();
-                string str = process.StandardOutput.ReadToEnd();
+                string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 sError = errorReader.Result;
                 process.Close();
@@ -200,18 +193,18 @@ namespace JALMENIA.SourceControl.SVN
                 {
                     return null;
                 }
-                XmlDocument document2 = new XmlDocument();
+                XmlDocument document = new XmlDocument();
                 if (isXmlSupported)
                 {
-                    document2.LoadXml(str);
+                    document.LoadXml(output);
                 }
                 else
                 {
-                    element = document2.CreateElement("text");
-                    element.SetAttribute("out", str);
-                    document2.AppendChild(element);
+                    XmlElement element = document.CreateElement("text");
+                    element.SetAttribute("out", output);
+                    document.AppendChild(element);
                 }
-                return document2;
+                return document;
             }
             catch (Win32Exception)
             {
@@ -288,11 +281,10 @@ namespace JALMENIA.SourceControl.SVN
         public List<SCItemVersion> GetFilesList(string sPath, VersionFilter filterType, object filterObject, bool bIncludeSubFolder, out string sError)
         {
             string path = this.NeedEscapePath(sPath) ? this.EscapePath(sPath) : sPath;
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " list \"%1\" %2 %3 ";
             string[] cmdParam = new string[] { path, this.GetParamVersionFilter(filterType, filterObject), bIncludeSubFolder ? "-R" : string.Empty };
-            string args = provider.GetCmdLine(cmdId, "list", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "list", defaultCmdLine, cmdParam);
             XmlDocument document = this.Execute(args, true, out sError);
             if (!string.IsNullOrEmpty(sError))
             {
@@ -304,7 +296,7 @@ namespace JALMENIA.SourceControl.SVN
             {
                 foreach (XmlNode node in nodeList)
                 {
-                    string str2 = node.Attributes["kind"].InnerText;
+                    string kind = node.Attributes["kind"].InnerText;
                     string fileName = node.SelectSingleNode("name").InnerText;
                     // When sPath already ends with "/name", the target was a single file, so sPath
                     // itself is its full path. Otherwise the entry name is appended to the folder
@@ -317,11 +309,11 @@ namespace JALMENIA.SourceControl.SVN
                     {
                         fileName = sPath;
                     }
-                    SCItemType type = (string.Compare(str2, "dir", true) == 0) ? SCItemType.Folder : SCItemType.File;
-                    XmlNode node2 = node.SelectSingleNode("commit");
-                    int version = int.Parse(node2.Attributes["revision"].InnerText);
-                    XmlNode node3 = node2.SelectSingleNode("author");
-                    string author = (node3 != null) ? node3.InnerText : string.Empty;
+                    SCItemType type = (string.Compare(kind, "dir", true) == 0) ? SCItemType.Folder : SCItemType.File;
+                    XmlNode commitNode = node.SelectSingleNode("commit");
+                    int version = int.Parse(commitNode.Attributes["revision"].InnerText);
+                    XmlNode authorNode = commitNode.SelectSingleNode("author");
+                    string author = (authorNode != null) ? authorNode.InnerText : string.Empty;
                     fileName = this.GetShortPath(fileName);
                     // svn list dates are not read here, so every item is stamped with the current
                     // time.
@@ -344,40 +336,40 @@ namespace JALMENIA.SourceControl.SVN
                 return null;
             }
             List<SCItemVersion> list = new List<SCItemVersion>();
-            XmlNodeList list2 = document.SelectNodes("/log/logentry");
-            foreach (XmlNode node in list2)
+            XmlNodeList entries = document.SelectNodes("/log/logentry");
+            foreach (XmlNode node in entries)
             {
                 try
                 {
                     int version = int.Parse(node.Attributes["revision"].InnerText);
-                    XmlNode node2 = node.SelectSingleNode("author");
-                    string author = (node2 != null) ? node2.InnerText : string.Empty;
-                    DateTime now = DateTime.Now;
+                    XmlNode authorNode = node.SelectSingleNode("author");
+                    string author = (authorNode != null) ? authorNode.InnerText : string.Empty;
+                    DateTime date = DateTime.Now;
                     // A missing, unparseable or odd date falls back to the current time, and a
                     // missing msg element (paths hidden by access rules) to an empty message.
                     XmlNode dateNode = node.SelectSingleNode("date");
-                    if ((dateNode == null) || !DateTime.TryParse(dateNode.InnerText, out now))
+                    if ((dateNode == null) || !DateTime.TryParse(dateNode.InnerText, out date))
                     {
-                        now = DateTime.Now;
+                        date = DateTime.Now;
                     }
                     XmlNode msgNode = node.SelectSingleNode("msg");
-                    string str3 = (msgNode != null) ? msgNode.InnerText : string.Empty;
+                    string message = (msgNode != null) ? msgNode.InnerText : string.Empty;
                     XmlNodeList nodeList = node.SelectNodes("paths/path");
-                    List<string> list3 = this.ParseXmlActions(nodeList);
-                    string str4 = string.Empty;
-                    foreach (string str5 in list3)
+                    List<string> actions = this.ParseXmlActions(nodeList);
+                    string action = string.Empty;
+                    foreach (string name in actions)
                     {
-                        str4 = str4 + str5 + ", ";
+                        action = action + name + ", ";
                     }
                     // Drops the final ", "; an entry with no recognised action keeps an empty text.
-                    if (str4.Length > 0)
+                    if (action.Length > 0)
                     {
-                        str4 = str4.Remove(str4.Length - 2);
+                        action = action.Remove(action.Length - 2);
                     }
                     // sPath is shortened on the first pass. Later passes find no server prefix and
                     // keep it as it is.
                     sPath = this.GetShortPath(sPath);
-                    SCItemVersion item = new SCItemVersion(sPath, SCItemType.History, version, author, now, str4, str3);
+                    SCItemVersion item = new SCItemVersion(sPath, SCItemType.History, version, author, date, action, message);
                     list.Add(item);
                 }
                 catch (Exception exception)
@@ -390,17 +382,16 @@ namespace JALMENIA.SourceControl.SVN
 
         public string GetRepositories(string sRepositoriesRoot, out List<string> listRepositories)
         {
-            int num;
             try
             {
-                string uRLPageText = this.GetURLPageText(sRepositoriesRoot);
+                string pageText = this.GetURLPageText(sRepositoriesRoot);
                 listRepositories = new List<string>();
                 // The server answers either with an XML index, whose dir elements give names, or
                 // with an HTML listing page.
-                if (uRLPageText.StartsWith("<?xml"))
+                if (pageText.StartsWith("<?xml"))
                 {
                     XmlDocument document = new XmlDocument();
-                    document.LoadXml(uRLPageText);
+                    document.LoadXml(pageText);
                     foreach (XmlNode node in document.SelectNodes("/svn/index/dir"))
                     {
                         listRepositories.Add(node.Attributes["name"].InnerText);
@@ -408,37 +399,37 @@ namespace JALMENIA.SourceControl.SVN
                 }
                 else
                 {
-                    string str2 = "Unable to retrieve the list of repositories from the server. Please specify the full path to Subversion repository.";
-                    if (!this.ValidRepositoriesHTML(uRLPageText))
+                    string notListed = "Unable to retrieve the list of repositories from the server. Please specify the full path to Subversion repository.";
+                    if (!this.ValidRepositoriesHTML(pageText))
                     {
-                        return str2;
+                        return notListed;
                     }
-                    int index = uRLPageText.IndexOf("<ul>");
-                    int num3 = uRLPageText.IndexOf("</ul>");
-                    if ((index < 0) || (num3 < 0))
+                    int start = pageText.IndexOf("<ul>");
+                    int end = pageText.IndexOf("</ul>");
+                    if ((start < 0) || (end < 0))
                     {
-                        return str2;
+                        return notListed;
                     }
                     // Keeps only the text between <ul> and </ul>; 4 is the length of "<ul>".
-                    uRLPageText = uRLPageText.Substring(index + 4, (num3 - index) - 4).Trim();
+                    pageText = pageText.Substring(start + 4, (end - start) - 4).Trim();
                     // Splitting each link on "\">" and "/<" puts the displayed repository names at
                     // the odd indexes. That is why the loop starts at 1 and steps by 2.
-                    string[] strArray = uRLPageText.Split(new string[] { "\">", "/<" }, StringSplitOptions.RemoveEmptyEntries);
-                    for (num = 1; num < strArray.Length; num += 2)
+                    string[] strArray = pageText.Split(new string[] { "\">", "/<" }, StringSplitOptions.RemoveEmptyEntries);
+                    for (int i = 1; i < strArray.Length; i += 2)
                     {
-                        listRepositories.Add(strArray[num]);
+                        listRepositories.Add(strArray[i]);
                     }
                 }
             }
-            catch (WebException exception3)
+            catch (WebException webException)
             {
                 listRepositories = null;
-                return exception3.Message;
+                return webException.Message;
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
                 listRepositories = null;
-                return exception2.Message;
+                return exception.Message;
             }
             return string.Empty;
         }
@@ -455,8 +446,8 @@ namespace JALMENIA.SourceControl.SVN
             HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
             request.Credentials = new NetworkCredential(this.Provider.Username, this.Provider.Password);
             request.PreAuthenticate = true;
-            // 0x7530 is 30000 ms, a 30 second timeout.
-            request.Timeout = 0x7530;
+            // A 30 second timeout, in milliseconds.
+            request.Timeout = 30000;
             using (HttpWebResponse response = (HttpWebResponse) request.GetResponse())
             {
                 using (StreamReader reader = new StreamReader(response.GetResponseStream(), enc))
@@ -489,9 +480,9 @@ namespace JALMENIA.SourceControl.SVN
             }
             // ByDate expects filterObject to be a DateTime. For example, noon on 5 March of year Y
             // gives -r {"Y-03-05 12:00"}.
-            DateTime time2 = (DateTime) filterObject;
-            string str2 = time2.ToString("yyyy'-'MM'-'dd' 'HH':'mm");
-            return (" -r {\"" + str2 + "\"}");
+            DateTime date = (DateTime) filterObject;
+            string dateText = date.ToString("yyyy'-'MM'-'dd' 'HH':'mm");
+            return (" -r {\"" + dateText + "\"}");
         }
 
         private string GetShortPath(string FullPath)
@@ -506,19 +497,18 @@ namespace JALMENIA.SourceControl.SVN
         public XmlDocument info(string sourcePath, out string sError)
         {
             sourcePath = this.NeedEscapePath(sourcePath) ? this.EscapePath(sourcePath) : sourcePath;
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " info \"%1\" ";
             string[] cmdParam = new string[] { sourcePath };
-            string args = provider.GetCmdLine(cmdId, "info", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "info", defaultCmdLine, cmdParam);
             return this.Execute(args, out sError);
         }
 
         public bool IsLocked(string sourceFile)
         {
-            string str;
-            XmlDocument document = this.status(sourceFile, out str);
-            if (!string.IsNullOrEmpty(str))
+            string error;
+            XmlDocument document = this.status(sourceFile, out error);
+            if (!string.IsNullOrEmpty(error))
             {
                 return false;
             }
@@ -531,11 +521,10 @@ namespace JALMENIA.SourceControl.SVN
         public bool Lock(string sourceFile, out string sError)
         {
             sourceFile = this.NeedEscapePath(sourceFile) ? this.EscapePath(sourceFile) : sourceFile;
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " lock \"%1\" ";
             string[] cmdParam = new string[] { sourceFile };
-            string args = provider.GetCmdLine(cmdId, "lock", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "lock", defaultCmdLine, cmdParam);
             this.Execute(args, false, out sError);
             return string.IsNullOrEmpty(sError);
         }
@@ -543,11 +532,10 @@ namespace JALMENIA.SourceControl.SVN
         public XmlDocument log(string sourcePath, out string sError)
         {
             sourcePath = this.NeedEscapePath(sourcePath) ? this.EscapePath(sourcePath) : sourcePath;
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " log \"%1\" -v ";
             string[] cmdParam = new string[] { sourcePath };
-            string args = provider.GetCmdLine(cmdId, "log", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "log", defaultCmdLine, cmdParam);
 
             return this.Execute(args, out sError);
         }
@@ -560,33 +548,30 @@ namespace JALMENIA.SourceControl.SVN
             {
                 sourcePath = this.NeedEscapePath(sourcePath) ? this.EscapePath(sourcePath) : sourcePath;
             }
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " status \"%1\" ";
             string[] cmdParam = new string[] { sourcePath };
-            string args = provider.GetCmdLine(cmdId, "status", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "status", defaultCmdLine, cmdParam);
             return this.Execute(args, out sError);
         }
 
         public bool UnLock(string sourceFile, out string sError)
         {
             sourceFile = this.NeedEscapePath(sourceFile) ? this.EscapePath(sourceFile) : sourceFile;
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " unlock \"%1\" ";
             string[] cmdParam = new string[] { sourceFile };
-            string args = provider.GetCmdLine(cmdId, "unlock", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "unlock", defaultCmdLine, cmdParam);
             this.Execute(args, false, out sError);
             return string.IsNullOrEmpty(sError);
         }
 
         public bool UndoCheckOut(string localPath, out string sError)
         {
-            SvnProvider provider = this.Provider;
             string cmdId = "Subversion\\Commands";
             string defaultCmdLine = " revert \"%1\" ";
             string[] cmdParam = new string[] { localPath };
-            string args = provider.GetCmdLine(cmdId, "revert", defaultCmdLine, cmdParam);
+            string args = this.Provider.GetCmdLine(cmdId, "revert", defaultCmdLine, cmdParam);
             this.Execute(args, false, out sError);
             return string.IsNullOrEmpty(sError);
         }
@@ -612,43 +597,43 @@ namespace JALMENIA.SourceControl.SVN
         /// </summary>
         private List<string> ParseXmlActions(XmlNodeList nodeList)
         {
-            string item = "Added";
-            string str2 = "Deleted";
-            string str3 = "Modified";
-            string str4 = "Replaced";
+            string added = "Added";
+            string deleted = "Deleted";
+            string modified = "Modified";
+            string replaced = "Replaced";
             List<string> list = new List<string>();
             foreach (XmlNode node in nodeList)
             {
-                string str5 = node.Attributes["action"].InnerText;
-                if (str5 != null)
+                string action = node.Attributes["action"].InnerText;
+                if (action != null)
                 {
-                    switch (str5)
+                    switch (action)
                     {
                         case "A":
-                            if (!list.Contains(item))
+                            if (!list.Contains(added))
                             {
-                                list.Add(item);
+                                list.Add(added);
                             }
                             break;
 
                         case "D":
-                            if (!list.Contains(str2))
+                            if (!list.Contains(deleted))
                             {
-                                list.Add(str2);
+                                list.Add(deleted);
                             }
                             break;
 
                         case "M":
-                            if (!list.Contains(str3))
+                            if (!list.Contains(modified))
                             {
-                                list.Add(str3);
+                                list.Add(modified);
                             }
                             break;
 
                         case "R":
-                            if (!list.Contains(str4))
+                            if (!list.Contains(replaced))
                             {
-                                list.Add(str4);
+                                list.Add(replaced);
                             }
                             break;
                     }
@@ -660,16 +645,16 @@ namespace JALMENIA.SourceControl.SVN
 
         private bool ValidRepositoriesHTML(string sText)
         {
-            int index = sText.IndexOf("<title>", StringComparison.OrdinalIgnoreCase);
-            int num3 = sText.IndexOf("</title>", StringComparison.OrdinalIgnoreCase);
-            if ((index < 0) || (num3 < 0))
+            int start = sText.IndexOf("<title>", StringComparison.OrdinalIgnoreCase);
+            int end = sText.IndexOf("</title>", StringComparison.OrdinalIgnoreCase);
+            if ((start < 0) || (end < 0))
             {
                 return false;
             }
             // 7 is the length of "<title>". The page is accepted only when its title contains both
             // "Collection" and "Repositories", in any case.
-            string str = sText.Substring(index + 7, (num3 - index) - 7);
-            return ((str.IndexOf("Collection", StringComparison.OrdinalIgnoreCase) > -1) && (str.IndexOf("Repositories", StringComparison.OrdinalIgnoreCase) > -1));
+            string title = sText.Substring(start + 7, (end - start) - 7);
+            return ((title.IndexOf("Collection", StringComparison.OrdinalIgnoreCase) > -1) && (title.IndexOf("Repositories", StringComparison.OrdinalIgnoreCase) > -1));
         }
     }
 }
