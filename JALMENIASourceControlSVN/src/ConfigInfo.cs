@@ -45,28 +45,28 @@ namespace JALMENIA.SourceControl.SVN
             StringBuilder builder = new StringBuilder();
             // The host option is always written when the proxy is on, even if Server is blank. The
             // optional settings below are left out when they are blank or only whitespace.
-            builder.Append(" --config-option servers:global:http-proxy-host=");
+            builder.Append(OPTION_SERVER);
             builder.Append(string.Format("\"{0}\"", this.Server));
             if (!string.IsNullOrEmpty(this.Port.Trim()))
             {
-                builder.Append(" --config-option servers:global:http-proxy-port=");
+                builder.Append(OPTION_PORT);
                 // The port is appended without quotes. Every other value is wrapped in double
                 // quotes so spaces survive.
                 builder.Append(this.Port);
             }
             if (!string.IsNullOrEmpty(this.Username.Trim()))
             {
-                builder.Append(" --config-option servers:global:http-proxy-username=");
+                builder.Append(OPTION_USER);
                 builder.Append(string.Format("\"{0}\"", this.Username));
             }
             if (!string.IsNullOrEmpty(this.Password.Trim()))
             {
-                builder.Append(" --config-option servers:global:http-proxy-password=");
+                builder.Append(OPTION_PWD);
                 builder.Append(string.Format("\"{0}\"", this.Password));
             }
             if (!string.IsNullOrEmpty(this.Exceptions.Trim()))
             {
-                builder.Append(" --config-option servers:global:http-proxy-exceptions=");
+                builder.Append(OPTION_EXCEPTIONS);
                 builder.Append(string.Format("\"{0}\"", this.Exceptions));
             }
             return builder.ToString();

@@ -269,7 +269,7 @@ namespace JALMENIA.SourceControl.SVN
 
 		private void textPort_KeyPress(object sender, KeyPressEventArgs e)
 		{
-			if (!Char.IsDigit(e.KeyChar)&&(e.KeyChar!=(char)8))
+			if (!Char.IsDigit(e.KeyChar)&&(e.KeyChar!='\b'))
 			{
 				e.Handled=true;
 			}
@@ -699,10 +699,10 @@ namespace JALMENIA.SourceControl.SVN
 				sError = "Error 1201. Unable to load source control connection parameters.";
 				return;
 			}
-			string sTemp = attr.InnerText.ToLower();
-            if (sTemp == "http" || sTemp == "https" || sTemp == "svn" || sTemp == "svn+ssh" || sTemp == "file")
+			string protocol = attr.InnerText.ToLower();
+            if (protocol == "http" || protocol == "https" || protocol == "svn" || protocol == "svn+ssh" || protocol == "file")
 			{
-				Protocol = sTemp;
+				Protocol = protocol;
 			}
 			else
 			{
@@ -710,19 +710,19 @@ namespace JALMENIA.SourceControl.SVN
 				return;
 			}
 			attr = initNode.Attributes["Port"];
-			string sTemp2;
+			string port;
 			if (attr==null)
 			{
-				sTemp2 = string.Empty;
+				port = string.Empty;
 			}
 			else
 			{
-                sTemp2 = attr.InnerText.Trim();
-				if (!string.IsNullOrEmpty(sTemp2))
+                port = attr.InnerText.Trim();
+				if (!string.IsNullOrEmpty(port))
 				{
 					try
 					{
-						int.Parse(sTemp2);
+						int.Parse(port);
 					}
 					catch (ArgumentNullException)
 					{
@@ -741,7 +741,7 @@ namespace JALMENIA.SourceControl.SVN
 					}
 				}
 			}
-			Port = sTemp2;
+			Port = port;
 			attr = initNode.Attributes["Login"];
 			if (attr==null)
 			{
@@ -1163,7 +1163,7 @@ namespace JALMENIA.SourceControl.SVN
             }
             else
             {
-                if (path.Length > 259)
+                if (path.Length > LongPathWorker.I_MAX_LENGTH)
                 {
                     string errPath = LongPathWorker.ValidatePathLength(path);
                     if (!string.IsNullOrEmpty(errPath))
@@ -1443,24 +1443,24 @@ namespace JALMENIA.SourceControl.SVN
 		public override string CreateLabel(string Name, string Path, string Comment)
 		{
 			string[] pathTokens = Path.Split("/".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-			int tempInt = 0;
-			string tempStr = string.Empty;
+			int depth = 0;
+			string sourceFolder = string.Empty;
 
 			// different ways
 			for (int i = 0; i < pathTokens.Length; i++)
 			{
-				tempInt++;
+				depth++;
 				if (string.Compare (pathTokens[i], "trunk", true) == 0)
 				{
-					tempStr = "trunk";
+					sourceFolder = "trunk";
 					break;
 				}
 				else if(String.Compare(pathTokens[i], "branches", true) == 0)
 				{
-					tempStr = "branches";
+					sourceFolder = "branches";
 					if (i < pathTokens.Length - 1) // create label from subfolder
 					{
-						tempStr += '/' + pathTokens[i + 1];
+						sourceFolder += '/' + pathTokens[i + 1];
 					}
 					break;
 				}
@@ -1468,12 +1468,12 @@ namespace JALMENIA.SourceControl.SVN
 
             // build the local url
 			string baseUrl = null;
-			for (int i = 0; i < tempInt-1; i++)
+			for (int i = 0; i < depth-1; i++)
 			{
 				baseUrl += pathTokens[i] + '/';
 			}
 
-            string sourcePath = baseUrl + tempStr;
+            string sourcePath = baseUrl + sourceFolder;
             string targetPath = string.Format("{0}tags/{1}", baseUrl, Name);
 
             sourcePath = GetFullPath(sourcePath);
@@ -1585,13 +1585,13 @@ namespace JALMENIA.SourceControl.SVN
             SvnClient.UtilExe   = RegistryWork.GetStringValue(registryKey + commonPath, "SvnExe", DefaultUtilPath);
 
             // load proxy settings
-            bool ProxyEnabled  = string.Compare(RegistryWork.GetStringValue(registryKey + commonPath, "EnableProxy", string.Empty), "true", true) == 0 ? true : false;
-            string Server      = RegistryWork.GetStringValue(registryKey + commonPath, "ProxyServer", string.Empty);
-            string Port        = RegistryWork.GetStringValue(registryKey + commonPath, "Port", string.Empty);
-            string Username    = RegistryWork.GetStringValue(registryKey + commonPath, "Username", string.Empty);
-            string Password    = RegistryWork.GetStringValue(registryKey + commonPath, "Password", string.Empty);
-            string Exceptions  = RegistryWork.GetStringValue(registryKey + commonPath, "Exceptions", string.Empty);
-            this.cfgProxy = new ConfigInfo(ProxyEnabled, Server, Port, Username, Password, Exceptions);
+            bool proxyEnabled  = string.Compare(RegistryWork.GetStringValue(registryKey + commonPath, "EnableProxy", string.Empty), "true", true) == 0;
+            string server      = RegistryWork.GetStringValue(registryKey + commonPath, "ProxyServer", string.Empty);
+            string port        = RegistryWork.GetStringValue(registryKey + commonPath, "Port", string.Empty);
+            string username    = RegistryWork.GetStringValue(registryKey + commonPath, "Username", string.Empty);
+            string password    = RegistryWork.GetStringValue(registryKey + commonPath, "Password", string.Empty);
+            string exceptions  = RegistryWork.GetStringValue(registryKey + commonPath, "Exceptions", string.Empty);
+            this.cfgProxy = new ConfigInfo(proxyEnabled, server, port, username, password, exceptions);
         }
 
         private string DefaultUtilPath
