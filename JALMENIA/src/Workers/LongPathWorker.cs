@@ -11,9 +11,9 @@ namespace Workers
         /// </summary>
         public static string GetCorrectPath(string fullPath)
         {
-            if (fullPath.Length > LongPathWorker.I_MAX_LENGTH)
+            if (fullPath.Length > I_MAX_LENGTH)
             {
-                string s = LongPathWorker.ValidatePathLength(fullPath);
+                string s = ValidatePathLength(fullPath);
                 if (!string.IsNullOrEmpty(s))
                     return s;
             }
@@ -36,13 +36,13 @@ namespace Workers
         {
             get
             {
-                string res = LongPathWorker.LastPath;
-                if (string.IsNullOrEmpty(res) || LongPathWorker.EndPosition == 0)
+                string res = LastPath;
+                if (string.IsNullOrEmpty(res) || EndPosition == 0)
                     return string.Empty;
-                string firstPart = res.Substring(0, LongPathWorker.EndPosition - (LongPathWorker.Index.ToString().Length - 1));
-                firstPart = firstPart + LongPathWorker.Index.ToString();
-                firstPart = firstPart + res.Substring(LongPathWorker.EndPosition + 1, res.Length - LongPathWorker.EndPosition - 1);
-                LongPathWorker.Index++;
+                string firstPart = res.Substring(0, EndPosition - (Index.ToString().Length - 1));
+                firstPart = firstPart + Index.ToString();
+                firstPart = firstPart + res.Substring(EndPosition + 1, res.Length - EndPosition - 1);
+                Index++;
                 return firstPart;
             }
         }
@@ -129,17 +129,17 @@ namespace Workers
                         result = folderName + part1;
                         // EndPosition marks the last character of the shortened prefix, where
                         // GetNextPathVersion writes its number.
-                        LongPathWorker.EndPosition = result.Length - 1;
+                        EndPosition = result.Length - 1;
                         result = result + "." + splited[length - 2] + "." + splited[length - 1];
                         break;
                     case 5:
                         result = folderName + part1 + "." + part2;
-                        LongPathWorker.EndPosition = result.Length - 1;
+                        EndPosition = result.Length - 1;
                         result = result + "." + splited[length - 2] + "." + splited[length - 1];
                         break;
                 }
             }
-            LongPathWorker.LastPath = result;
+            LastPath = result;
             return result;
         }
     }

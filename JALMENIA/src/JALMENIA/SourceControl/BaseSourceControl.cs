@@ -749,17 +749,15 @@ namespace JALMENIA.SourceControl
 		/// </summary>
 		public virtual string ConvertToDefaultCoding(string str)
 		{
-			Encoding e01 = System.Text.Encoding.BigEndianUnicode;
-			byte[] byteStr1 = e01.GetBytes(str);
-			byte[] byteStr2 = new byte[byteStr1.Length / 2];
-			byteStr2 = Encoding.Convert(Encoding.BigEndianUnicode, Encoding.Default, byteStr1);
+			byte[] byteStr1 = Encoding.BigEndianUnicode.GetBytes(str);
+			byte[] byteStr2 = Encoding.Convert(Encoding.BigEndianUnicode, Encoding.Default, byteStr1);
 			byteStr1 = Encoding.Convert(Encoding.Default, Encoding.BigEndianUnicode, byteStr2);
 			str = String.Empty;
 			// byteStr1 is UTF-16 output and so has even length, which keeps j + 1 in range.
 			for (int j = 0; j < byteStr1.Length; j+=2)
 			{
-				int iAsc1 = (int)byteStr1[j];
-				int iAsc2 = (int)byteStr1[j + 1];
+				int iAsc1 = byteStr1[j];
+				int iAsc2 = byteStr1[j + 1];
 				iAsc1 <<= 8;
 				int allAsc = iAsc1 + iAsc2;
 				str = str + ((char)allAsc).ToString();

@@ -31,7 +31,7 @@ namespace JALMENIA.SourceControl
 		{ 
 			if (disposing && components != null)
 			{
-				((IDisposable)components).Dispose();
+				components.Dispose();
 			}
 			base.Dispose(disposing);
 		}
